@@ -1,0 +1,43 @@
+namespace A {
+    internal class StringTable {
+        internal static readonly byte[] Table;
+        static StringTable() {
+            if (Table == null) {
+                string resourceName = "RGlhZmFhbk1lc3NhZ2VTZXJ2ZXJEaWFmYWFuTWVzc2FnZVNlcnZlcg==";
+                byte[] nameBytes = OZ.A(resourceName);
+                resourceName = LK.A(RF.A(), nameBytes, 0, nameBytes.Length);
+                System.IO.Stream stream = UR.A(VR.A(), resourceName);
+                Table = FE.A(stream);
+            }
+        }
+
+        /// <summary>
+        /// Entries start with a length prefix. High bit clear means one byte (0 to 127). Top bits
+        /// 10 mean two bytes with 14 bits of length. Top bits 11 mean four bytes with 30 bits. For
+        /// example, 0x81 0x02 gives length 258 and moves the offset forward by 2.
+        /// </summary>
+        internal static string Get(int offset) {
+            int length = 0;
+            if ((Table[offset] & 0x80) == 0) {
+                length = Table[offset];
+                offset++;
+            } else if ((Table[offset] & 0x40) == 0) {
+                length = (Table[offset] & 0x7F) << 8;
+                length |= Table[offset + 1];
+                offset += 2;
+            } else {
+                length = (Table[offset] & 0x3F) << 24;
+                length |= Table[offset + 1] << 16;
+                length |= Table[offset + 2] << 8;
+                length |= Table[offset + 3];
+                offset += 4;
+            }
+            // A zero length returns before any decoding, so an empty entry never reaches PZ.A.
+            if (length < 1) {
+                return string.Empty;
+            }
+            string encoded = LK.A(LW.A(), Table, offset, length);
+            return PZ.A(encoded);
+        }
+    }
+}
