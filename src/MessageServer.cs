@@ -2,8 +2,9 @@ using System;
 using System.Diagnostics;
 using System.ServiceProcess;
 using System.Threading;
+using A;
 
-public class MessageServer : ServiceBase
+public class MC : ServiceBase
 {
 	private enum CustomCommands : int
 	{
@@ -25,7 +26,7 @@ public class MessageServer : ServiceBase
 
 	private string m_eventLog = StringTable.Get(63847);
 
-	public MessageServer()
+	public MC()
 	{
 		AutoLog = false;
 		try

@@ -1,4 +1,5 @@
 using System.Reflection;
+using A;
 
 using System.Resources;
 using System.Net.Sockets;
@@ -13,7 +14,7 @@ namespace LanmeTec
 		/// <summary>
 		/// The resource set is shared by every caller until A swaps it.
 		/// </summary>
-		private static ResourceManager resources = new ResourceManager(GE.A(65246), Assembly.GetExecutingAssembly());
+		private static ResourceManager resources = new ResourceManager(StringTable.Get(65246), Assembly.GetExecutingAssembly());
 		/// <summary>
 		/// Switches to another resource set.
 		/// </summary>

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using A;
 
 namespace LanmeTec
 {
@@ -32,10 +33,10 @@ namespace LanmeTec
 			// The log goes next to the executable, not into the working directory, which for a
 			// service is usually the system folder.
 			string directory = AppDomain.CurrentDomain.BaseDirectory;
-			string logPath = Path.Combine(directory, GE.A(65199));
+			string logPath = Path.Combine(directory, StringTable.Get(65199));
 			// AppendAllText creates the file on first use and adds to it afterwards, so one file
 			// holds every crash.
-			File.AppendAllText(logPath, DateTime.Now.ToString() + GE.A(5417) + exception.Message + GE.A(5417) + exception.ToString() + GE.A(62736));
+			File.AppendAllText(logPath, DateTime.Now.ToString() + StringTable.Get(5417) + exception.Message + StringTable.Get(5417) + exception.ToString() + StringTable.Get(62736));
 		}
 	}
 }
