@@ -71,6 +71,7 @@ public class MC : ServiceBase
 				EventLog.CreateEventSource(m_eventSource, m_eventLog);
 			}
 			EventLog.WriteEntry(m_eventSource, StringTable.Get(63487) + ex.Message, EventLogEntryType.Error, 300);
+			throw;
 		}
 	}
 

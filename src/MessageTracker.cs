@@ -488,6 +488,7 @@ public class MessageTracker
 	private bool StartProgram(string host, int port)
 	{
 		bool result = true;
+		Monitor.Enter(m_lockObject);
 		try
 		{
 			CloseProgram(false);
@@ -505,6 +506,10 @@ public class MessageTracker
 		{
 			AddErrorInfo(DateTime.Now, MessageTrackaging.COMM_RECEIVE, ex.Message, ex.StackTrace);
 		}
+		finally
+		{
+			Monitor.Exit(m_lockObject);
+		}
 		return result;
 	}
 
@@ -515,15 +520,18 @@ public class MessageTracker
 
 	private void CloseProgram(bool reset)
 	{
+		Monitor.Enter(m_lockObject);
 		try
 		{
 			if (m_process != null)
 			{
+				// Detached first, because HasExited can raise Exited on this thread.
+				m_process.Exited -= new EventHandler(OnProgramExited);
 				if (!m_process.HasExited)
 				{
-					m_process.Exited -= new EventHandler(OnProgramExited);
 					m_process.Kill();
 				}
+				m_process.Dispose();
 			}
 			m_process = null;
 			if (reset)
@@ -536,11 +544,35 @@ public class MessageTracker
 		{
 			AddErrorInfo(DateTime.Now, MessageTrackaging.COMM_RECEIVE, ex.Message, ex.StackTrace);
 		}
+		finally
+		{
+			Monitor.Exit(m_lockObject);
+		}
 	}
 
+	/// <summary>
+	/// Starts the program again a second after it exits, unless it has been closed or replaced
+	/// meanwhile. The restart runs as a work item of its own, because the process raises this
+	/// event under its own lock, which Dispose takes while m_lockObject is held.
+	/// </summary>
 	private void OnProgramExited(object sender, EventArgs e)
 	{
-		StartProgram(m_programHost, m_programPort);
+		ThreadPool.QueueUserWorkItem(delegate
+		{
+			Thread.Sleep(1000);
+			Monitor.Enter(m_lockObject);
+			try
+			{
+				if (sender == m_process)
+				{
+					StartProgram(m_programHost, m_programPort);
+				}
+			}
+			finally
+			{
+				Monitor.Exit(m_lockObject);
+			}
+		});
 	}
 
 	private class Item

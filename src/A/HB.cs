@@ -165,6 +165,14 @@ namespace A {
                                             JH.A(command, QG.A(PN.A(command), GE.A(8815), statusCondition));
                                         }
                                     }
+                                    else if (QE.A(recipientFilter, "") && QE.A(senderFilter, "")) {
+                                        JH.A(command, QF.A(GE.A(48450), GE.A(10295)));
+                                        if (QE.A(statusCondition, "")) {
+                                            JH.A(command, QG.A(PN.A(command), GE.A(48630), statusCondition));
+                                        }
+                                        HH.A(IH.A(command), GE.A(8966), recipientFilter);
+                                        HH.A(IH.A(command), GE.A(9139), senderFilter);
+                                    }
                                     else if (QE.A(recipientFilter, "")) {
                                         JH.A(command, GE.A(48513));
                                         if (QE.A(statusCondition, "")) {

@@ -1064,7 +1064,7 @@ namespace A
 
 								message.A = true;
 
-								config.C(message.M,message);
+								config.C(message.M,new CB.X(message));
 							}
 							else
 							{
@@ -1073,7 +1073,7 @@ namespace A
 									notifiedUsers.Remove(message.M);
 								}
 							
-								userUpdates.Add(message);
+								userUpdates.Add(new CB.X(message));
 							}
 						}
 					}

@@ -864,6 +864,16 @@ namespace A
 											command.CommandText = command.CommandText + GE.A(9938);
 										}
 									}
+									else if (firstFilter != "" && secondFilter != "")
+									{
+										command.CommandText = GE.A(9881) + GE.A(10295);
+										if (typeFilter != "")
+										{
+											command.CommandText = command.CommandText + GE.A(10104);
+										}
+										command.Parameters.AddWithValue(GE.A(8966), firstFilter);
+										command.Parameters.AddWithValue(GE.A(9139), secondFilter);
+									}
 									else if (firstFilter != "")
 									{
 										command.CommandText = GE.A(9993);

@@ -720,7 +720,7 @@ namespace MessageServer {
             // raw regular expression.
             if (pattern.ToLower().StartsWith("regex:")) {
                 try {
-                    var regex = new System.Text.RegularExpressions.Regex(pattern.Substring(6).Trim(), System.Text.RegularExpressions.RegexOptions.CultureInvariant);
+                    var regex = new System.Text.RegularExpressions.Regex(pattern.Substring(6).Trim(), options);
                     result = regex.IsMatch(input);
                 }
                 catch {
