@@ -2,8 +2,8 @@ using System;
 using System.Threading;
 
 /// <summary>
-/// The service's work loop, which MC runs on its own thread. Requests are set from the service's
-/// thread and taken by the next pass of the loop.
+/// The service's work loop, which MessageService runs on its own thread. Requests are set from
+/// the service's thread and taken by the next pass of the loop.
 /// </summary>
 public class SMSServer
 {

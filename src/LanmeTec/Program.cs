@@ -23,7 +23,7 @@ namespace LanmeTec
 			AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(OnUnhandledException);
 
 			// Start up service.
-			System.ServiceProcess.ServiceBase.Run(new System.ServiceProcess.ServiceBase[]{new MC()});
+			System.ServiceProcess.ServiceBase.Run(new System.ServiceProcess.ServiceBase[]{new MessageService()});
 		}
 
 		private static void OnUnhandledException(object sender, UnhandledExceptionEventArgs args)

@@ -4,7 +4,7 @@ using System.ServiceProcess;
 using System.Threading;
 using A;
 
-public class MC : ServiceBase
+public class MessageService : ServiceBase
 {
 	private enum CustomCommands : int
 	{
@@ -26,7 +26,7 @@ public class MC : ServiceBase
 
 	private string m_eventLog = StringTable.Get(63847);
 
-	public MC()
+	public MessageService()
 	{
 		AutoLog = false;
 		try
@@ -131,8 +131,7 @@ public class MC : ServiceBase
 	{
 		try
 		{
-			int num = command;
-			switch (num)
+			switch (command)
 			{
 			case (int)CustomCommands.Navigate:
 				m_server.RequestNavigate(true);
@@ -160,20 +159,19 @@ public class MC : ServiceBase
 
 	protected override bool OnPowerEvent(PowerBroadcastStatus powerStatus)
 	{
-		TimeSpan timeSpan = default(TimeSpan);
-		bool flag = false;
-		DateTime dateTime = DateTime.Now;
-		timeSpan = new TimeSpan(0, 0, 10);
+		TimeSpan timeout = new TimeSpan(0, 0, 10);
+		bool timedOut = false;
+		DateTime started = DateTime.Now;
 		try
 		{
 			if (powerStatus == PowerBroadcastStatus.QuerySuspend || powerStatus == PowerBroadcastStatus.Suspend)
 			{
 				m_server.Suspend(true);
-				while (m_server.IsSuspending() && !flag)
+				while (m_server.IsSuspending() && !timedOut)
 				{
-					if (dateTime.Add(timeSpan) < DateTime.Now)
+					if (started.Add(timeout) < DateTime.Now)
 					{
-						flag = true;
+						timedOut = true;
 					}
 					Thread.Sleep(250);
 				}
@@ -187,11 +185,11 @@ public class MC : ServiceBase
 				case PowerBroadcastStatus.ResumeCritical:
 				case PowerBroadcastStatus.ResumeSuspend:
 					m_server.Resume(true);
-					while (m_server.IsResuming() && !flag)
+					while (m_server.IsResuming() && !timedOut)
 					{
-						if (dateTime.Add(timeSpan) < DateTime.Now)
+						if (started.Add(timeout) < DateTime.Now)
 						{
-							flag = true;
+							timedOut = true;
 						}
 						Thread.Sleep(250);
 					}
