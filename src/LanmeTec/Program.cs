@@ -16,7 +16,7 @@ namespace LanmeTec
 		{
 			// This call runs before the crash handler is registered, so anything it throws is not
 			// written to the crash log.
-			EE.amk();
+			Startup.LoadStringTable();
 
 			// The handler is attached before the service starts, so a failure anywhere in the
 			// service is appended to the log before the process ends.
