@@ -1,3 +1,7 @@
+using System.IO;
+using System.Reflection;
+using System.Text;
+
 namespace A {
     internal class StringTable {
         internal static readonly byte[] Table;
@@ -5,9 +9,9 @@ namespace A {
             if (Table == null) {
                 string resourceName = "RGlhZmFhbk1lc3NhZ2VTZXJ2ZXJEaWFmYWFuTWVzc2FnZVNlcnZlcg==";
                 byte[] nameBytes = OZ.A(resourceName);
-                resourceName = LK.A(RF.A(), nameBytes, 0, nameBytes.Length);
-                System.IO.Stream stream = UR.A(VR.A(), resourceName);
-                Table = FE.A(stream);
+                resourceName = Encoding.UTF8.GetString(nameBytes, 0, nameBytes.Length);
+                Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
+                Table = new BinaryReader(stream).ReadBytes((int)stream.Length);
             }
         }
 
@@ -36,7 +40,7 @@ namespace A {
             if (length < 1) {
                 return string.Empty;
             }
-            string encoded = LK.A(LW.A(), Table, offset, length);
+            string encoded = Encoding.UTF8.GetString(Table, offset, length);
             return PZ.A(encoded);
         }
     }
