@@ -2,7 +2,6 @@ using System.Reflection;
 using A;
 
 using System.Resources;
-using System.Net.Sockets;
 
 namespace LanmeTec
 {

@@ -33,15 +33,15 @@ namespace MessageServer {
                     while (r.Read()) {
                         if (r.Name == "d") {
                             int depth = r.Depth;
-                            bool readable = r.Read();
+                            r.Read();
                             while (r.Depth != depth) {
                                 if (r.Name != "") {
                                     Items.Add(r.Name, r.ReadString());
                                 }
-                                readable = r.Read();
+                                r.Read();
                             }
                         }
-                        bool read = r.Read();
+                        r.Read();
                     }
                 } catch {}
             }
@@ -853,7 +853,7 @@ new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellK
                                 sc.Parameters.Add(new SQLiteParameter("@timestamp", file.Timestamp.ToFileTimeUtc()));
                                 sc.Parameters.Add(new SQLiteParameter("@message_path", file.MessagePath));
                                 sc.Parameters.Add(new SQLiteParameter("@return_path", file.ReturnPath));
-                                int r = sc.ExecuteNonQuery();
+                                sc.ExecuteNonQuery();
                             }
                         }
                         trans.Commit();
@@ -872,7 +872,7 @@ new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellK
                     using (SQLiteCommand sc = new SQLiteCommand(sl)) {
                         sc.CommandText = "DELETE FROM file_queue WHERE message_path=@message_path";
                         sc.Parameters.Add(new SQLiteParameter("@message_path", path));
-                        int r = sc.ExecuteNonQuery();
+                        sc.ExecuteNonQuery();
                     }
                 }
             }
@@ -953,9 +953,9 @@ new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellK
                     using (SQLiteCommand sc = new SQLiteCommand(sl)) {
                         sl.Open();
                         sc.CommandText = "CREATE TABLE IF NOT EXISTS configure (param TEXT, value TEXT)";
-                        int r = sc.ExecuteNonQuery();
+                        sc.ExecuteNonQuery();
                         sc.CommandText = "CREATE TABLE IF NOT EXISTS file_queue (timestamp TEXT, message_path TEXT, return_path TEXT)";
-                        r = sc.ExecuteNonQuery();
+                        sc.ExecuteNonQuery();
                     }
                 }
 
@@ -976,7 +976,7 @@ new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellK
         public static Hashtable ParseTable(string xml) {
             Hashtable result = new Hashtable();
             System.Xml.XmlTextReader r = new System.Xml.XmlTextReader(new System.IO.StringReader(xml));
-            bool readable = r.Read();
+            r.Read();
             r.ReadStartElement("d");
             String name, value;
             while (r.NodeType != System.Xml.XmlNodeType.EndElement) {
@@ -984,7 +984,7 @@ new System.Security.Principal.SecurityIdentifier(System.Security.Principal.WellK
                 name = r.ReadElementString("n");
                 value = r.ReadElementString("v");
                 r.ReadEndElement();
-                System.Xml.XmlNodeType nt = r.MoveToContent();
+                r.MoveToContent();
                 result.Add(name, value);
             }
             r.Skip();
