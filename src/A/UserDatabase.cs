@@ -11,22 +11,22 @@ namespace A {
         /// </summary>
         public UserRecord GetUser(string key) {
             UserRecord user = null;
-            try { using (SQLiteConnection connection = MH.A(QG.A(StringTable.Get(2132), databasePath, StringTable.Get(6909)))) {
-                KH.A(connection);
-                using (SQLiteCommand command = LH.A(connection)) {
-                    JH.A(command, StringTable.Get(6974));
-                    HH.A(IH.A(command), StringTable.Get(7091), key);
-                    using (SQLiteDataReader reader = GH.A(command)) {
+            try { using (SQLiteConnection connection = new SQLiteConnection(StringTable.Get(2132) + databasePath + StringTable.Get(6909))) {
+                connection.Open();
+                using (SQLiteCommand command = connection.CreateCommand()) {
+                    command.CommandText = StringTable.Get(6974);
+                    command.Parameters.AddWithValue(StringTable.Get(7091), key);
+                    using (SQLiteDataReader reader = command.ExecuteReader()) {
                         // Only the first matching row is read. Any further rows are ignored.
-                        if (ZH.A(reader)) { user = new UserRecord();
-                            user.First = (string)AI.A(reader, StringTable.Get(7118));
-                            user.Second = (string)AI.A(reader, StringTable.Get(7143));
-                            user.Third = (string)AI.A(reader, StringTable.Get(7168));
-                            user.Fourth = (string)AI.A(reader, StringTable.Get(7177));
+                        if (reader.Read()) { user = new UserRecord();
+                            user.First = (string)reader[StringTable.Get(7118)];
+                            user.Second = (string)reader[StringTable.Get(7143)];
+                            user.Third = (string)reader[StringTable.Get(7168)];
+                            user.Fourth = (string)reader[StringTable.Get(7177)];
                         }
                     }
                 }
-            } } catch(System.Exception ex){string message = VG.A(ex);}
+            } } catch(System.Exception){}
 
             return user;
         }
@@ -34,25 +34,25 @@ namespace A {
         public ArrayList GetUsers() {
             ArrayList users;
             // Init variables
-            users = OH.A();
+            users = new ArrayList();
             UserListItem item;
 
-            try { using (SQLiteConnection connection = MH.A(QG.A(StringTable.Get(2132), databasePath, StringTable.Get(6909)))) {
-                KH.A(connection);
-                using (SQLiteCommand command = LH.A(connection)) {
-                    JH.A(command, StringTable.Get(7192));
-                    using (SQLiteDataReader reader = GH.A(command)) {
-                        while (ZH.A(reader)) {
+            try { using (SQLiteConnection connection = new SQLiteConnection(StringTable.Get(2132) + databasePath + StringTable.Get(6909))) {
+                connection.Open();
+                using (SQLiteCommand command = connection.CreateCommand()) {
+                    command.CommandText = StringTable.Get(7192);
+                    using (SQLiteDataReader reader = command.ExecuteReader()) {
+                        while (reader.Read()) {
                             item = new UserListItem();
-                            item.Id = (long)AI.A(reader, StringTable.Get(7293));
-                            item.Name = (string)AI.A(reader, StringTable.Get(7298));
-                            item.Value = (string)AI.A(reader, StringTable.Get(7307));
+                            item.Id = (long)reader[StringTable.Get(7293)];
+                            item.Name = (string)reader[StringTable.Get(7298)];
+                            item.Value = (string)reader[StringTable.Get(7307)];
                             // Items are added in reader order. No duplicate check is made.
-                            int index = NH.A(users, item);
+                            users.Add(item);
                         }
                     }
                 }
-            } } catch(System.Exception ex){string message = VG.A(ex);}
+            } } catch(System.Exception){}
 
             return users;
         }
@@ -85,19 +85,19 @@ namespace A {
         public string GetListValue(string key) {
             string result = "";
 
-            try { using (SQLiteConnection connection = MH.A(QG.A(StringTable.Get(2132), databasePath, StringTable.Get(6909)))) {
-                KH.A(connection);
-                using (SQLiteCommand command = LH.A(connection)) {
-                    JH.A(command, StringTable.Get(7320));
+            try { using (SQLiteConnection connection = new SQLiteConnection(StringTable.Get(2132) + databasePath + StringTable.Get(6909))) {
+                connection.Open();
+                using (SQLiteCommand command = connection.CreateCommand()) {
+                    command.CommandText = StringTable.Get(7320);
                     // The key is bound as a parameter rather than joined into the query text.
-                    HH.A(IH.A(command), StringTable.Get(7429), key);
-                    using (SQLiteDataReader reader = GH.A(command)) {
-                        if (ZH.A(reader)) {
-                            result = (string)AI.A(reader, StringTable.Get(7307));
+                    command.Parameters.AddWithValue(StringTable.Get(7429), key);
+                    using (SQLiteDataReader reader = command.ExecuteReader()) {
+                        if (reader.Read()) {
+                            result = (string)reader[StringTable.Get(7307)];
                         }
                     }
                 }
-            } } catch(System.Exception ex){string message = VG.A(ex);}
+            } } catch(System.Exception){}
 
             return result;
         }
@@ -108,17 +108,17 @@ namespace A {
          /// </summary>
          public string GetValue(string key) {
             string result = "";
-            try { using (SQLiteConnection connection = MH.A(QG.A(StringTable.Get(2132), databasePath, StringTable.Get(6909)))) {
-                KH.A(connection);
-                using (SQLiteCommand command = LH.A(connection)) {
-                    JH.A(command, StringTable.Get(7440));
-                    HH.A(IH.A(command), StringTable.Get(7429), key);
-                    using (SQLiteDataReader reader = GH.A(command)) {
-                        if (ZH.A(reader)) {
-                            result = (string)AI.A(reader, StringTable.Get(7541));}
+            try { using (SQLiteConnection connection = new SQLiteConnection(StringTable.Get(2132) + databasePath + StringTable.Get(6909))) {
+                connection.Open();
+                using (SQLiteCommand command = connection.CreateCommand()) {
+                    command.CommandText = StringTable.Get(7440);
+                    command.Parameters.AddWithValue(StringTable.Get(7429), key);
+                    using (SQLiteDataReader reader = command.ExecuteReader()) {
+                        if (reader.Read()) {
+                            result = (string)reader[StringTable.Get(7541)];}
                     }
                 }
-            } } catch(System.Exception ex){string message = VG.A(ex);}
+            } } catch(System.Exception){}
             return result;}
     }
 }
