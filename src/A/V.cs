@@ -51,7 +51,7 @@ namespace A
 					}
 					catch (System.Exception ex)
 					{
-						log.A(WG.A(), OC.C, VG.A(ex), SE.A(ex));
+						log.A(System.DateTime.Now, OC.C, ex.Message, ex.ToString());
 					}
 				}
 				// The journal rule is attempted on every creating start. If the journal file does
@@ -64,7 +64,7 @@ namespace A
 				}
 				catch (System.Exception ex)
 				{
-					log.A(WG.A(), OC.C, VG.A(ex), SE.A(ex));
+					log.A(System.DateTime.Now, OC.C, ex.Message, ex.ToString());
 				}
 				try
 				{
@@ -72,7 +72,7 @@ namespace A
 				}
 				catch (System.Exception ex)
 				{
-					log.A(WG.A(), OC.C, VG.A(ex), SE.A(ex));
+					log.A(System.DateTime.Now, OC.C, ex.Message, ex.ToString());
 				}
 			}
 			else
@@ -282,10 +282,10 @@ namespace A
 								catch (System.Exception ex)
 								{
 									OC.NC nC = new OC.NC();
-									nC.A = WG.A();
+									nC.A = System.DateTime.Now;
 									nC.jx = OC.C;
-									nC.B = VG.A(ex);
-									nC.C = SE.A(ex);
+									nC.B = ex.Message;
+									nC.C = ex.ToString();
 									arrayList = new System.Collections.ArrayList();
 									arrayList.Add(nC);
 								}
@@ -480,10 +480,10 @@ namespace A
 				catch (System.Exception ex)
 				{
 					OC.NC nC = new OC.NC();
-					nC.A = WG.A();
+					nC.A = System.DateTime.Now;
 					nC.jx = OC.C;
-					nC.B = VG.A(ex);
-					nC.C = SE.A(ex);
+					nC.B = ex.Message;
+					nC.C = ex.ToString();
 					arrayList = new System.Collections.ArrayList();
 					arrayList.Add(nC);
 				}
@@ -607,10 +607,10 @@ namespace A
 								catch (System.Exception ex)
 								{
 									OC.NC nC = new OC.NC();
-									nC.A = WG.A();
+									nC.A = System.DateTime.Now;
 									nC.jx = OC.C;
-									nC.B = VG.A(ex);
-									nC.C = SE.A(ex);
+									nC.B = ex.Message;
+									nC.C = ex.ToString();
 									arrayList = new System.Collections.ArrayList();
 									arrayList.Add(nC);
 								}
@@ -771,10 +771,10 @@ namespace A
 				catch (System.Exception ex)
 				{
 					OC.NC nC = new OC.NC();
-					nC.A = WG.A();
+					nC.A = System.DateTime.Now;
 					nC.jx = OC.C;
-					nC.B = VG.A(ex);
-					nC.C = SE.A(ex);
+					nC.B = ex.Message;
+					nC.C = ex.ToString();
 					arrayList = new System.Collections.ArrayList();
 					arrayList.Add(nC);
 				}
@@ -846,10 +846,10 @@ namespace A
 								catch (System.Exception ex)
 								{
 									OC.NC nC = new OC.NC();
-									nC.A = WG.A();
+									nC.A = System.DateTime.Now;
 									nC.jx = OC.C;
-									nC.B = VG.A(ex);
-									nC.C = SE.A(ex);
+									nC.B = ex.Message;
+									nC.C = ex.ToString();
 									arrayList = new System.Collections.ArrayList();
 									arrayList.Add(nC);
 								}
@@ -1025,10 +1025,10 @@ namespace A
 				catch (System.Exception ex)
 				{
 					OC.NC nC = new OC.NC();
-					nC.A = WG.A();
+					nC.A = System.DateTime.Now;
 					nC.jx = OC.C;
-					nC.B = VG.A(ex);
-					nC.C = SE.A(ex);
+					nC.B = ex.Message;
+					nC.C = ex.ToString();
 					arrayList = new System.Collections.ArrayList();
 					arrayList.Add(nC);
 				}
@@ -1157,9 +1157,9 @@ namespace A
 												label = date.ToString(ZN.A(dateTimeFormatInfo), cultureInfo);
 												break;
 											case V.T.E:
-												// YN.A is called with DayOfWeek.Sunday before the
+												// The week is set to start on Sunday before the
 												// numeric key is used as an index into XN.A's array.
-												YN.A(dateTimeFormatInfo, System.DayOfWeek.Sunday);
+												dateTimeFormatInfo.FirstDayOfWeek = System.DayOfWeek.Sunday;
 												label = XN.A(dateTimeFormatInfo)[TF.A(label)];
 												break;
 											case V.T.F:
@@ -1175,9 +1175,9 @@ namespace A
 												break;
 										}
 										System.Windows.Forms.ListViewItem listViewItem = new System.Windows.Forms.ListViewItem(label);
-										listViewItem.SubItems.Add(SE.A(reader[1]));
-										listViewItem.SubItems.Add(SE.A(reader[2]));
-										listViewItem.SubItems.Add(SE.A(reader[3]));
+										listViewItem.SubItems.Add(reader[1].ToString());
+										listViewItem.SubItems.Add(reader[2].ToString());
+										listViewItem.SubItems.Add(reader[3].ToString());
 										// Weekday and hour groups are inserted at the front, which
 										// reverses the order the query returned them in.
 										if (grouping == V.T.E || grouping == V.T.F)
@@ -1232,10 +1232,10 @@ namespace A
 				catch (System.Exception ex)
 				{
 					OC.NC nC = new OC.NC();
-					nC.A = WG.A();
+					nC.A = System.DateTime.Now;
 					nC.jx = OC.C;
-					nC.B = VG.A(ex);
-					nC.C = SE.A(ex);
+					nC.B = ex.Message;
+					nC.C = ex.ToString();
 					arrayList = new System.Collections.ArrayList();
 					arrayList.Add(nC);
 				}
@@ -1271,9 +1271,7 @@ namespace A
 							{
 								CB.X message = (CB.X)messages[index];
 								command.CommandText = GE.A(12320);
-								System.DateTime now = WG.A();
-								long stamp = RH.A(ref now);
-								command.Parameters.AddWithValue(GE.A(1295), stamp.ToString());
+								command.Parameters.AddWithValue(GE.A(1295), System.DateTime.Now.Ticks.ToString());
 								command.Parameters.AddWithValue(GE.A(13646), message.cg);
 								command.Parameters.AddWithValue(GE.A(13671), message.B);
 								command.Parameters.AddWithValue(GE.A(13692), message.C);
@@ -1329,9 +1327,7 @@ namespace A
 							command.CommandText = GE.A(14516);
 							command.Parameters.Clear();
 							command.Parameters.AddWithValue(GE.A(1056), GE.A(8382));
-							System.DateTime now = WG.A();
-							long stamp = RH.A(ref now);
-							command.Parameters.AddWithValue(GE.A(1318), stamp.ToString());
+							command.Parameters.AddWithValue(GE.A(1318), System.DateTime.Now.Ticks.ToString());
 							command.ExecuteNonQuery();
 						}
 					}
@@ -1388,9 +1384,7 @@ namespace A
 						while (index < records.Count)
 						{
 							V.R record = (V.R)records[index];
-							System.DateTime now = WG.A();
-							long stamp = RH.A(ref now);
-							command.Parameters.AddWithValue(GE.A(1295), stamp.ToString());
+							command.Parameters.AddWithValue(GE.A(1295), System.DateTime.Now.Ticks.ToString());
 							command.Parameters.AddWithValue(GE.A(13870), record.A);
 							command.Parameters.AddWithValue(GE.A(13941), record.bh);
 							command.Parameters.AddWithValue(GE.A(13964), record.C);
@@ -1415,9 +1409,7 @@ namespace A
 						}
 						command.CommandText = GE.A(14516);
 						command.Parameters.AddWithValue(GE.A(1056), GE.A(8382));
-						System.DateTime changed = WG.A();
-						long changedStamp = RH.A(ref changed);
-						command.Parameters.AddWithValue(GE.A(1318), changedStamp.ToString());
+						command.Parameters.AddWithValue(GE.A(1318), System.DateTime.Now.Ticks.ToString());
 						command.ExecuteNonQuery();
 					}
 					finally
@@ -1604,9 +1596,7 @@ namespace A
 							{
 								CB.Y entry = (CB.Y)entries[index];
 								command.CommandText = GE.A(16231);
-								System.DateTime now = WG.A();
-								long stamp = RH.A(ref now);
-								command.Parameters.AddWithValue(GE.A(1295), stamp.ToString());
+								command.Parameters.AddWithValue(GE.A(1295), System.DateTime.Now.Ticks.ToString());
 								command.Parameters.AddWithValue(GE.A(13646), entry.A);
 								command.Parameters.AddWithValue(GE.A(13671), entry.B);
 								command.Parameters.AddWithValue(GE.A(13692), entry.C);
@@ -1641,9 +1631,7 @@ namespace A
 							command.CommandText = GE.A(14516);
 							command.Parameters.Clear();
 							command.Parameters.AddWithValue(GE.A(1056), GE.A(9417));
-							System.DateTime now = WG.A();
-							long stamp = RH.A(ref now);
-							command.Parameters.AddWithValue(GE.A(1318), stamp.ToString());
+							command.Parameters.AddWithValue(GE.A(1318), System.DateTime.Now.Ticks.ToString());
 							command.ExecuteNonQuery();
 						}
 					}
@@ -1794,9 +1782,7 @@ namespace A
 									{
 										OC.NC nC = (OC.NC)item;
 										command.Parameters.Clear();
-										System.DateTime now = WG.A();
-										long stamp = RH.A(ref now);
-										command.Parameters.AddWithValue(GE.A(1295), stamp.ToString());
+										command.Parameters.AddWithValue(GE.A(1295), System.DateTime.Now.Ticks.ToString());
 										command.Parameters.AddWithValue(GE.A(18535), nC.A);
 										command.Parameters.AddWithValue(GE.A(10274), nC.jx);
 										command.Parameters.AddWithValue(GE.A(18566), nC.B);
@@ -1819,9 +1805,7 @@ namespace A
 									command.CommandText = GE.A(14516);
 									command.Parameters.Clear();
 									command.Parameters.AddWithValue(GE.A(1056), GE.A(9850));
-									System.DateTime now = WG.A();
-									long stamp = RH.A(ref now);
-									command.Parameters.AddWithValue(GE.A(1318), stamp.ToString());
+									command.Parameters.AddWithValue(GE.A(1318), System.DateTime.Now.Ticks.ToString());
 									command.ExecuteNonQuery();
 								}
 							}
@@ -1998,7 +1982,7 @@ namespace A
 
 			public long A = -1L;
 
-			public System.DateTime bj = WG.A();
+			public System.DateTime bj = System.DateTime.Now;
 
 			public string bk = "";
 
@@ -2218,9 +2202,7 @@ namespace A
 							command.CommandText = GE.A(23842);
 							command.Parameters.Clear();
 							command.Parameters.AddWithValue(GE.A(23833), GE.A(1985));
-							System.DateTime now = WG.A();
-							long stamp = RH.A(ref now);
-							command.Parameters.AddWithValue(GE.A(23986), stamp.ToString());
+							command.Parameters.AddWithValue(GE.A(23986), System.DateTime.Now.Ticks.ToString());
 							command.ExecuteNonQuery();
 						}
 					}
@@ -2280,8 +2262,7 @@ namespace A
 								{
 									if (reader.HasRows)
 									{
-										System.DateTime now = WG.A();
-										string fileName = System.IO.Path.Combine(archiveFolder, now.ToString(GE.A(24125)) + GE.A(24156));
+										string fileName = System.IO.Path.Combine(archiveFolder, System.DateTime.Now.ToString(GE.A(24125)) + GE.A(24156));
 										// A null encoding makes XmlTextWriter write UTF-8 without
 										// an encoding attribute.
 										System.Xml.XmlTextWriter xmlTextWriter = new System.Xml.XmlTextWriter(fileName, null);
@@ -2404,8 +2385,7 @@ namespace A
 								{
 									if (reader.HasRows)
 									{
-										System.DateTime now = WG.A();
-										string fileName = System.IO.Path.Combine(archiveFolder, now.ToString(GE.A(24125)) + GE.A(24499));
+										string fileName = System.IO.Path.Combine(archiveFolder, System.DateTime.Now.ToString(GE.A(24125)) + GE.A(24499));
 										System.Xml.XmlTextWriter xmlTextWriter = new System.Xml.XmlTextWriter(fileName, null);
 										try
 										{
@@ -2518,8 +2498,7 @@ namespace A
 								{
 									if (reader.HasRows)
 									{
-										System.DateTime now = WG.A();
-										string fileName = System.IO.Path.Combine(archiveFolder, now.ToString(GE.A(24125)) + GE.A(24761));
+										string fileName = System.IO.Path.Combine(archiveFolder, System.DateTime.Now.ToString(GE.A(24125)) + GE.A(24761));
 										System.Xml.XmlTextWriter xmlTextWriter = new System.Xml.XmlTextWriter(fileName, null);
 										try
 										{
@@ -2649,9 +2628,7 @@ namespace A
 					command2.CommandText = GE.A(14516);
 					command2.Parameters.Clear();
 					command2.Parameters.AddWithValue(GE.A(1056), GE.A(9850));
-					System.DateTime now = WG.A();
-					long stamp = RH.A(ref now);
-					command2.Parameters.AddWithValue(GE.A(1318), stamp.ToString());
+					command2.Parameters.AddWithValue(GE.A(1318), System.DateTime.Now.Ticks.ToString());
 					command2.ExecuteNonQuery();
 				}
 				finally
@@ -2716,9 +2693,7 @@ namespace A
 					command2.CommandText = GE.A(14516);
 					command2.Parameters.Clear();
 					command2.Parameters.AddWithValue(GE.A(1056), GE.A(8382));
-					System.DateTime now = WG.A();
-					long stamp = RH.A(ref now);
-					command2.Parameters.AddWithValue(GE.A(1318), stamp.ToString());
+					command2.Parameters.AddWithValue(GE.A(1318), System.DateTime.Now.Ticks.ToString());
 					command2.ExecuteNonQuery();
 				}
 				finally
@@ -2783,9 +2758,7 @@ namespace A
 					command2.CommandText = GE.A(14516);
 					command2.Parameters.Clear();
 					command2.Parameters.AddWithValue(GE.A(1056), GE.A(9417));
-					System.DateTime now = WG.A();
-					long stamp = RH.A(ref now);
-					command2.Parameters.AddWithValue(GE.A(1318), stamp.ToString());
+					command2.Parameters.AddWithValue(GE.A(1318), System.DateTime.Now.Ticks.ToString());
 					command2.ExecuteNonQuery();
 				}
 				finally
