@@ -882,7 +882,7 @@ namespace A
 				logger.A(DateTime.Now,OC.C,x.Message,x.ToString(),GE.A(27239));
 			}
 			if(deleted != ids.Count){
-				logger.A(DateTime.Now,OC.C,TG.A(GE.A(33996),(object)(ids.Count - deleted)),"",GE.A(27239));
+				logger.A(DateTime.Now,OC.C,string.Format(GE.A(33996),ids.Count - deleted),"",GE.A(27239));
 			}
 		}
 
@@ -1071,11 +1071,11 @@ namespace A
 					using(SQLiteCommand command = connection.CreateCommand()){
 						string sql = GE.A(34381);
 						if(stored){
-							command.CommandText = RG.A(sql,GE.A(35451),GE.A(35480));
+							command.CommandText = sql.Replace(GE.A(35451),GE.A(35480));
 							hasStoredParts = true;
 						}
 						else{
-							command.CommandText = RG.A(sql,GE.A(35451),GE.A(18043));
+							command.CommandText = sql.Replace(GE.A(35451),GE.A(18043));
 							hasNewParts = true;
 						}
 						for(int i=0;i<parts.Count;i++){
@@ -1441,7 +1441,7 @@ namespace A
 							command.Parameters.AddWithValue(GE.A(13974),item.S);
 							command.Parameters.AddWithValue(GE.A(13999),item.Q);
 							command.Parameters.AddWithValue(GE.A(14020),item.R);
-							if(EJ.A(item.cl,DateTime.MaxValue)){
+							if(item.cl != DateTime.MaxValue){
 								command.Parameters.AddWithValue(GE.A(15441),item.cl);
 							}
 							else{
@@ -1759,7 +1759,7 @@ namespace A
 					command.CommandText = GE.A(19187);
 					command.ExecuteNonQuery();
 					tableSql = GE.A(40555);
-					command.CommandText = RG.A(tableSql,GE.A(35451),GE.A(16197));
+					command.CommandText = tableSql.Replace(GE.A(35451),GE.A(16197));
 					command.ExecuteNonQuery();
 					TryExecute(command,GE.A(41517));
 					TryExecute(command,GE.A(22182));
@@ -1775,7 +1775,7 @@ namespace A
 					TryExecute(command,GE.A(42313));
 					command.CommandText = GE.A(42463);
 					command.ExecuteNonQuery();
-					command.CommandText = RG.A(tableSql,GE.A(35451),GE.A(42635));
+					command.CommandText = tableSql.Replace(GE.A(35451),GE.A(42635));
 					command.ExecuteNonQuery();
 					TryExecute(command,GE.A(42668));
 					TryExecute(command,GE.A(42810));
@@ -1792,14 +1792,14 @@ namespace A
 					command.ExecuteNonQuery();
 
 					tableSql = GE.A(44417);
-					command.CommandText = RG.A(tableSql,GE.A(35451),GE.A(18043));
+					command.CommandText = tableSql.Replace(GE.A(35451),GE.A(18043));
 					command.ExecuteNonQuery();
 					TryExecute(command,GE.A(45211));
 					TryExecute(command,GE.A(20036));
 					TryExecute(command,GE.A(20151));
 					command.CommandText = GE.A(45332);
 					command.ExecuteNonQuery();
-					command.CommandText = RG.A(tableSql,GE.A(35451),GE.A(35480));
+					command.CommandText = tableSql.Replace(GE.A(35451),GE.A(35480));
 					command.ExecuteNonQuery();
 					TryExecute(command,GE.A(45472));
 					TryExecute(command,GE.A(45604));
