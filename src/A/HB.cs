@@ -63,8 +63,8 @@ namespace A {
         }
         
         public class GB {
-            public CB.X A;
-            public CB.X B;
+            public MessageQueue.X A;
+            public MessageQueue.X B;
             public GB() {
             }
         }
@@ -248,7 +248,7 @@ namespace A {
                                             }
                                             pageInfo.B = long.MinValue;
                                             while (messageReader.Read()) {
-                                                CB.X message = this.ReadMessage(messageReader);
+                                                MessageQueue.X message = this.ReadMessage(messageReader);
                                                 if (message.cp > pageInfo.C) {
                                                     pageInfo.C = message.cp;
                                                 }
@@ -300,10 +300,10 @@ namespace A {
                     using (SQLiteCommand command = connection.CreateCommand()) {
                         int index = 0;
                         while (index < messages.Count) {
-                            CB.X message = (CB.X)messages[index];
+                            MessageQueue.X message = (MessageQueue.X)messages[index];
                             message.J = "";
                             if (message.ci.Count > 0) {
-                                foreach (CB.W address in message.ci) {
+                                foreach (MessageQueue.W address in message.ci) {
                                     if (message.J != "") {
                                         message.J += GE.A(25073);
                                     }
@@ -312,7 +312,7 @@ namespace A {
                             }
                             if (message.cj.Count > 0) {
                                 message.J += GE.A(48926);
-                                foreach (CB.W address in message.cj) {
+                                foreach (MessageQueue.W address in message.cj) {
                                     if (message.J != "") {
                                         if (!IG.A(message.J, GE.A(48926))) {
                                             message.J += GE.A(25073);
@@ -358,8 +358,8 @@ namespace A {
             }
         }
         
-        CB.X ReadMessage(SQLiteDataReader reader) {
-            CB.X message = new CB.X();
+        MessageQueue.X ReadMessage(SQLiteDataReader reader) {
+            MessageQueue.X message = new MessageQueue.X();
             message.co = (long)reader[GE.A(7306)];
             message.cg = (string)reader[GE.A(15633)];
             message.B = (string)reader[GE.A(15656)];

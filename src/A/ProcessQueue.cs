@@ -1,16 +1,15 @@
 using System;
 using System.Collections;
 using System.Diagnostics;
-using A;
 
 namespace A
 {
 	/// <summary>
 	/// Summary description for ProcessQueue.
 	/// </summary>
-	public class IB
+	public class ProcessQueue
 	{
-		private CB			database;
+		private MessageQueue			database;
 		private GD			eventLog;		
 		private JC		config;
 		private OC		log;
@@ -24,7 +23,7 @@ namespace A
 
 		private Hashtable unavailableMailboxes = new Hashtable();
 
-		public IB(CB dbFactory,GD eventLogFactory,OC logFactory,JC configFactory)
+		public ProcessQueue(MessageQueue dbFactory,GD eventLogFactory,OC logFactory,JC configFactory)
 		{
 			database		= dbFactory;
 			eventLog	= eventLogFactory;
@@ -41,7 +40,7 @@ namespace A
 		/// <param name="na">Queued messages.</param>
 		public void A(ArrayList na)
 		{
-			CB.X		message							= null;
+			MessageQueue.X		message							= null;
 			ArrayList	incomplete			= new ArrayList();
 			ArrayList	updated			= new ArrayList();
 			ArrayList	active		= new ArrayList();
@@ -56,7 +55,7 @@ namespace A
 
 			for(i=0;i<na.Count;i++)
 			{
-				message = (CB.X)na[i];
+				message = (MessageQueue.X)na[i];
 
 				// Check if recipients or senders aren't specified
 				if(message.H == "" || message.I == "")
@@ -66,7 +65,7 @@ namespace A
 				}
 
 				message.P		= GE.A(51697);
-				message.cm		= CB.bp;
+				message.cm		= MessageQueue.bp;
 
 				// The monitoring user gets a copy of every message except its own, so the same
 				// message is not delivered to it twice.
@@ -124,9 +123,9 @@ namespace A
 		/// <param name="na"></param>
 		public void B(ArrayList na)
 		{
-			CB.X		message						= null;
-			CB.X		original					= null;
-			CB.W		route = null;
+			MessageQueue.X		message						= null;
+			MessageQueue.X		original					= null;
+			MessageQueue.W		route = null;
 			ArrayList	updated		= new ArrayList();
 			ArrayList	settings		= database.ams(na);
 
@@ -135,12 +134,12 @@ namespace A
 
 			string		user		= "";
 			JC.MB		mailbox			= null;
-			CB.AB		setting			= null;
+			MessageQueue.AB		setting			= null;
 
 			IEnumerator settingEnumerator = settings.GetEnumerator();
 	 		while (settingEnumerator.MoveNext())		
 			{
-				setting = (CB.AB)settingEnumerator.Current;
+				setting = (MessageQueue.AB)settingEnumerator.Current;
 			
 				original			= setting.B;
 				message			= setting.A;
@@ -177,7 +176,7 @@ namespace A
 								// Login only if we don't have a valid session already
 								if(!config.anw(user))
 								{
-									route = new CB.W();
+									route = new MessageQueue.W();
 									route.A	= user;
 									if(fields.Length > 1)
 									{
@@ -231,7 +230,7 @@ namespace A
 								// Login only if we don't have a valid session already
 								if(!config.anw(user))
 								{
-									route = new CB.W();
+									route = new MessageQueue.W();
 									route.A	= user;
 									if(fields.Length > 1)
 									{
@@ -261,7 +260,7 @@ namespace A
 					}
 				}						
 				
-				message.cm = CB.bl;
+				message.cm = MessageQueue.bl;
 				updated.Add(message);
 			}
 
@@ -281,9 +280,9 @@ namespace A
 		/// <param name="na"></param>
 		public void C(ArrayList na)
 		{
-			CB.X		message					= null;
-			CB.X		original				= null;
-			CB.Z	report				= null;
+			MessageQueue.X		message					= null;
+			MessageQueue.X		original				= null;
+			MessageQueue.Z	report				= null;
 			ArrayList	finishedIds	= new ArrayList();
 			ArrayList	users		= new ArrayList();
 			ArrayList	userUpdates		= new ArrayList();
@@ -297,15 +296,15 @@ namespace A
 			monitorUser = A();
 
 			settings = database.ams(na);
-			CB.AB setting;
+			MessageQueue.AB setting;
 			bool found;
 			bool isRescheduled;
-			CB.W route,newRoute;
+			MessageQueue.W route,newRoute;
 
 			IEnumerator settingEnumerator = settings.GetEnumerator();
 	 		while (settingEnumerator.MoveNext())		
 			{
-				setting = (CB.AB)settingEnumerator.Current;
+				setting = (MessageQueue.AB)settingEnumerator.Current;
 				original = setting.B;
 				message = setting.A;
 				previousStatus		= message.cm;
@@ -404,7 +403,7 @@ namespace A
 							IEnumerator routeEnumerator = message.ci.GetEnumerator();
 	 						while (routeEnumerator.MoveNext())		
 							{
-								route = (CB.W)routeEnumerator.Current;
+								route = (MessageQueue.W)routeEnumerator.Current;
 								// Without cx, the route whose user matches J gets its counter cf
 								// raised by one, looking at recipients first and then senders. If
 								// J matches neither, it is added as a new recipient route with cf
@@ -422,7 +421,7 @@ namespace A
 								IEnumerator senderEnumerator = message.cj.GetEnumerator();
 	 							while (senderEnumerator.MoveNext())		
 								{
-									route = (CB.W)senderEnumerator.Current;
+									route = (MessageQueue.W)senderEnumerator.Current;
 									if(route.A == original.J)
 									{
 										route.cf = route.cf + 1;
@@ -435,7 +434,7 @@ namespace A
 
 							if(found == false)
 							{
-								newRoute = new CB.W();
+								newRoute = new MessageQueue.W();
 								newRoute.A = original.J;
 								newRoute.cf = 1;
 								message.ci.Add(newRoute);
@@ -466,7 +465,7 @@ namespace A
 						{
 							if (message.ci.Count > 0 || message.cj.Count > 0)
 							{
-								message.cm = CB.bl;
+								message.cm = MessageQueue.bl;
 						
 								// Message set retry time
 								if(config.fa.hc > 0)
@@ -488,7 +487,7 @@ namespace A
 							{
 								if(message.cm < 200)
 								{
-									message.cm = CB.bp;
+									message.cm = MessageQueue.bp;
 								}
 
 								if(config.A(message.M,JC.EC.A) > 0)
@@ -527,7 +526,7 @@ namespace A
 
 						if(message.cm < 200)
 						{
-							message.cm = CB.bp;
+							message.cm = MessageQueue.bp;
 						}
 
 						message.P = previousText;
@@ -573,7 +572,7 @@ namespace A
 				//-- Report
 				if(original.cq)
 				{
-					report = new CB.Z();
+					report = new MessageQueue.Z();
 					// The report becomes due 30 days from now, stored as a string in the local
 					// culture's date format. C = 0 starts it at the first step of the schedule in
 					// ank.
@@ -635,7 +634,7 @@ namespace A
 		/// <param name="na"></param>
 		public void D(ArrayList na)
 		{
-			CB.X		message = null;
+			MessageQueue.X		message = null;
 			ArrayList	finishedIds				= new ArrayList();
 			ArrayList	userUpdates				= new ArrayList();
 			ArrayList	active	= new ArrayList();
@@ -646,12 +645,12 @@ namespace A
 			string monitorUser = "";
 			monitorUser = A();
 
-			CB.X result;
+			MessageQueue.X result;
 
 			IEnumerator settingEnumerator = na.GetEnumerator();
  			while (settingEnumerator.MoveNext())		
 			{
-				result = (CB.X)settingEnumerator.Current;
+				result = (MessageQueue.X)settingEnumerator.Current;
 				if(result.G != "")
 				{				
 					message = database.A(result.G,result.M);
@@ -660,9 +659,9 @@ namespace A
 						// Messages in state bm are notified through config.B and saved with C. All
 						// other states are finished directly, saved with B and removed from the
 						// queue by ID.
-						if(message.cm == CB.bm)
+						if(message.cm == MessageQueue.bm)
 						{
-							message.cm = CB.bp;
+							message.cm = MessageQueue.bp;
 						
 							// An empty F selects one failure text and a non-empty F the other.
 							if(result.F == "")
@@ -679,7 +678,7 @@ namespace A
 						}
 						else
 						{
-							message.cm = CB.bp;
+							message.cm = MessageQueue.bp;
 							if(result.F == "")
 							{
 								message.P = ID.app(GE.A(51878));
@@ -763,16 +762,16 @@ namespace A
 			{
 				messages = database.amt(new ArrayList(na));
 
-				CB.X message;
+				MessageQueue.X message;
 
 				IEnumerator settingEnumerator = messages.GetEnumerator();
 	 			while (settingEnumerator.MoveNext())		
 				{
-					message = (CB.X)settingEnumerator.Current;
+					message = (MessageQueue.X)settingEnumerator.Current;
 							
-					if(message.cm == CB.bm)
+					if(message.cm == MessageQueue.bm)
 					{
-						message.cm = CB.bp;						
+						message.cm = MessageQueue.bp;						
 						message.P = ID.app(GE.A(51878));
 					
 						notified.Add(message);
@@ -780,7 +779,7 @@ namespace A
 					}
 					else
 					{
-						message.cm = CB.bp;
+						message.cm = MessageQueue.bp;
 						message.P = ID.app(GE.A(51878));
 						message.Q = "";
 						message.R = "";
@@ -872,9 +871,9 @@ namespace A
 		/// </summary>
 		/// <param name="ga">Monitoring user.</param>
 		/// <param name="ha">Message.</param>
-		public void A(string ga,CB.X ha)
+		public void A(string ga,MessageQueue.X ha)
 		{
-			CB.X		copy			= new CB.X(ha);
+			MessageQueue.X		copy			= new MessageQueue.X(ha);
 
 			copy.W = GE.A(52002);
 			copy.M		= ga;
@@ -884,7 +883,7 @@ namespace A
 			// monitor never receives a copy that looks pending.
 			if(copy.cm < 200)
 			{
-				copy.cm = CB.bp;
+				copy.cm = MessageQueue.bp;
 			}
 
 			// With no immediate-delivery limit for the monitor, the copy is not stored or queued;
@@ -921,8 +920,8 @@ namespace A
 		/// <param name="na"></param>
 		public void F(ArrayList na)
 		{		
-			CB.X		message				= null;
-			CB.X		original				= null;
+			MessageQueue.X		message				= null;
+			MessageQueue.X		original				= null;
 			ArrayList	eventItems			= new ArrayList();
 			ArrayList	userUpdates			= new ArrayList();
 			ArrayList	reportIds		= new ArrayList();
@@ -931,12 +930,12 @@ namespace A
 
 			string monitorUser = "";
 			
-			CB.X		monitorCopy;
-			V.R			item;
+			MessageQueue.X		monitorCopy;
+			HistoryDatabase.R			item;
 			bool foundMonitor	= false;
 			JC.NB account = null;
 
-			V.S result;
+			HistoryDatabase.S result;
 			string user;
 
 			IEnumerator accountEnumerator = null;
@@ -963,14 +962,14 @@ namespace A
 			IEnumerator resultEnumerator = na.GetEnumerator();
 			while (resultEnumerator.MoveNext())		
 			{
-				result = (V.S)resultEnumerator.Current;
+				result = (HistoryDatabase.S)resultEnumerator.Current;
 				original = result.B;
 				// With no matching queued message, a placeholder carrying only O and J is built
 				// and sent to every user that ant returns for J. Otherwise only the message's own
 				// owner M is targeted.
 				if(result.A == null)
 				{
-					message = new CB.X();
+					message = new MessageQueue.X();
 					message.O = original.O;
 					message.J = original.J;
 
@@ -1013,7 +1012,7 @@ namespace A
 				message.Z = original.Z;
 			
 
-				item = new V.R();
+				item = new HistoryDatabase.R();
 				item.A   = message.O;
 				item.B   = message.J;
 				item.bh = message.cm;
@@ -1064,7 +1063,7 @@ namespace A
 
 								message.A = true;
 
-								config.C(message.M,new CB.X(message));
+								config.C(message.M,new MessageQueue.X(message));
 							}
 							else
 							{
@@ -1073,7 +1072,7 @@ namespace A
 									notifiedUsers.Remove(message.M);
 								}
 							
-								userUpdates.Add(new CB.X(message));
+								userUpdates.Add(new MessageQueue.X(message));
 							}
 						}
 					}
@@ -1085,7 +1084,7 @@ namespace A
 						{
 							if(monitorUser != message.M)
 							{
-								monitorCopy = new CB.X(message);
+								monitorCopy = new MessageQueue.X(message);
 								monitorCopy.W = GE.A(52002);
 								monitorCopy.M		= monitorUser;
 								
@@ -1141,7 +1140,7 @@ namespace A
 			
 			ArrayList	requests				= new ArrayList();
 
-			CB.BB		request				= null;
+			MessageQueue.BB		request				= null;
 			long		limit		= 0;
 
 			string[] users = config.C();
@@ -1152,9 +1151,9 @@ namespace A
 				limit = config.A(users[i],JC.YB.A);
 				if(limit > 0)
 				{
-					request				= new CB.BB();
+					request				= new MessageQueue.BB();
 					request.A		= users[i];
-					request.dq	= CB.bl;
+					request.dq	= MessageQueue.bl;
 					request.B	= limit;
 
 					requests.Add(request);
@@ -1166,7 +1165,7 @@ namespace A
 
 			string		user;
 				
-			CB.X		message;
+			MessageQueue.X		message;
 
 			IEnumerator settingEnumerator;
 			IEnumerator settingEnumerator2;
@@ -1180,7 +1179,7 @@ namespace A
 				settingEnumerator2 = messages.GetEnumerator();
  				while (settingEnumerator2.MoveNext())		
 				{
-					message = (CB.X)settingEnumerator2.Current;
+					message = (MessageQueue.X)settingEnumerator2.Current;
 					config.A(user,message);
 				}
 			}
@@ -1196,7 +1195,7 @@ namespace A
 		/// <param name="ga">Username.</param>
 		public void A(string ga)
 		{
-			CB.X		message;
+			MessageQueue.X		message;
 			ArrayList	messages			= new ArrayList();
 			ArrayList	ids			= new ArrayList();
 			
@@ -1216,7 +1215,7 @@ namespace A
 					messages = database.A(ga,limit);
 					for(i=0;i<messages.Count;i++)
 					{
-						message = (CB.X)messages[i];
+						message = (MessageQueue.X)messages[i];
 						// Only messages accepted by config.C are marked as notified. Rejected ones
 						// stay pending for a later pass.
 						if(config.C(ga,message))
@@ -1245,7 +1244,7 @@ namespace A
 					messages = database.ang(ga,sentLimit);
 					for(i=0;i<messages.Count;i++)
 					{
-						message = (CB.X)messages[i];
+						message = (MessageQueue.X)messages[i];
 						// Sent items are marked whatever config.C returns.
 						config.C(ga,message);
 						ids.Add(message.co);
@@ -1270,8 +1269,8 @@ namespace A
 		/// <param name="by">Consolidate afterwards (true) or not (false)</param>
 		public void A(ArrayList na,bool by)
 		{
-			CB.Y		notification							= null;
-			CB.Y		copy					= null;
+			MessageQueue.Y		notification							= null;
+			MessageQueue.Y		copy					= null;
 			JC.NB		account				= null;
 
 			JC.MB mailbox						= null;
@@ -1287,7 +1286,7 @@ namespace A
 			bool		delivered				= false;
 			for(int i=0;i<na.Count;i++)
 			{
-				notification = (CB.Y)na[i];
+				notification = (MessageQueue.Y)na[i];
 				// The first Replace turns GE.A(5417) sequences into GE.A(5848), and the second
 				// turns all GE.A(5848) into Environment.NewLine. The order matters: swapping the
 				// two would leave one form unconverted.
@@ -1310,7 +1309,7 @@ namespace A
 							{
 								delivered = true;
 
-								copy					= new CB.Y(notification);
+								copy					= new MessageQueue.Y(notification);
 								copy.K				= account.A;
 
 								// If this account is defined for delayed consolidation,
@@ -1349,7 +1348,7 @@ namespace A
 							{
 								delivered = true;
 
-								copy					= new CB.Y(notification);
+								copy					= new MessageQueue.Y(notification);
 								copy.K				= account.A;
 						
 								// If this account is defined for delayed consolidation,
@@ -1442,7 +1441,7 @@ namespace A
 		public void B(string ha)
 		{
 			ArrayList	notifications			= null;
-			CB.Y		notification			= null;
+			MessageQueue.Y		notification			= null;
 			
 			string		text	= "";
 
@@ -1460,7 +1459,7 @@ namespace A
 				notifications = database.anf(ha,limit);
 				for(i=0;i<notifications.Count;i++)
 				{
-					notification = (CB.Y)notifications[i];
+					notification = (MessageQueue.Y)notifications[i];
 					// A failed hand-over is only logged: the ID is still passed to F, so the
 					// notification is not retried.
 					if(config.A(ha,notification) == false)
@@ -1560,8 +1559,8 @@ namespace A
 			StackTrace	trace			= null;
 
 			string[]	accounts				= null;
-			CB.X		message				= null;
-			CB.Y		notification				= null;
+			MessageQueue.X		message				= null;
+			MessageQueue.Y		notification				= null;
 
 			// hk is in minutes; for example 15 gives a 15-minute transfer timeout.
 			TimeSpan	timeout		= new TimeSpan(0,config.fa.hk,0);
@@ -1583,7 +1582,7 @@ namespace A
 
 				for(int i = 0;i<expired.Count;i++)
 				{
-					message = (CB.X)expired[i];
+					message = (MessageQueue.X)expired[i];
 					// Timed-out messages get status 300, which is outside the 200–299 range
 					// treated as delivered.
 					message.cm		= 300;
@@ -1643,7 +1642,7 @@ namespace A
 
 					for(int i=0;i<notifications.Count;i++)
 					{
-						notification = (CB.Y)notifications[i];
+						notification = (MessageQueue.Y)notifications[i];
 
 						ids.Add(notification.di);
 					}	
@@ -1766,7 +1765,7 @@ namespace A
 			
 			ArrayList	rescheduled			= new ArrayList();
 			ArrayList	dropped				= new ArrayList();
-			CB.Z		report			= null;
+			MessageQueue.Z		report			= null;
 
 			JC.MB		mailbox				= null;
 
@@ -1782,7 +1781,7 @@ namespace A
 					reports					= database.D(mailbox.A,limit);
 					for(int j=0;j<reports.Count;j++)
 					{
-						report					= (CB.Z)reports[j];
+						report					= (MessageQueue.Z)reports[j];
 
 						// The report is handed to the mailbox before the next due time is chosen,
 						// so each step delivers once and then moves forward.

@@ -10,7 +10,7 @@ namespace A
 	/// <summary>
 	/// Message queue stored in a SQLite database.
 	/// </summary>
-	public class CB
+	public class MessageQueue
 	{
 		private SQLiteConnection connection;
 		private string dataPath;
@@ -33,7 +33,7 @@ namespace A
 		/// </summary>
 		/// <param name="dataPath">Directory where to store queue.</param>
 		/// <param name="logger">Error log.</param>
-		public CB(string dataPath,OC logger)
+		public MessageQueue(string dataPath,OC logger)
 		{
 			this.dataPath = dataPath;
 			this.logger = logger;
@@ -62,7 +62,7 @@ namespace A
 					using(SQLiteCommand command = connection.CreateCommand()){
 						command.CommandText = GE.A(25101);
 						for(int i=0;i<items.Count;i++){
-							CB.X item = (CB.X)items[i];
+							MessageQueue.X item = (MessageQueue.X)items[i];
 							command.Parameters.Clear();
 							command.Parameters.AddWithValue(GE.A(1295),DateTime.Now.Ticks);
 							command.Parameters.AddWithValue(GE.A(13633),item.cg);
@@ -142,7 +142,7 @@ namespace A
 					using(SQLiteCommand command = connection.CreateCommand()){
 						command.CommandText = GE.A(27284);
 						for(int i=0;i<items.Count;i++){
-							CB.X item = (CB.X)items[i];
+							MessageQueue.X item = (MessageQueue.X)items[i];
 							SetAccountHasItems(item.M,true);
 							command.Parameters.Clear();
 							command.Parameters.AddWithValue(GE.A(1295),DateTime.Now.Ticks);
@@ -203,20 +203,20 @@ namespace A
 					using(SQLiteCommand command = connection.CreateCommand()){
 						command.CommandText = GE.A(29080);
 						for(int i=0;i<items.Count;i++){
-							CB.X item = (CB.X)items[i];
+							MessageQueue.X item = (MessageQueue.X)items[i];
 							string routes = "";
 							for(int n=0;n<item.ci.Count;n++){
 								if(routes != ""){
 									routes = routes + GE.A(25073);
 								}
-								routes = string.Concat(new object[]{routes,GE.A(649),((CB.W)item.ci[n]).A,GE.A(30406),((CB.W)item.ci[n]).cf});
+								routes = string.Concat(new object[]{routes,GE.A(649),((MessageQueue.W)item.ci[n]).A,GE.A(30406),((MessageQueue.W)item.ci[n]).cf});
 							}
 							string backupRoutes = "";
 							for(int n=0;n<item.cj.Count;n++){
 								if(backupRoutes != ""){
 									backupRoutes = backupRoutes + GE.A(25073);
 								}
-								backupRoutes = string.Concat(new object[]{backupRoutes,GE.A(649),((CB.W)item.cj[n]).A,GE.A(30406),((CB.W)item.cj[n]).cf});
+								backupRoutes = string.Concat(new object[]{backupRoutes,GE.A(649),((MessageQueue.W)item.cj[n]).A,GE.A(30406),((MessageQueue.W)item.cj[n]).cf});
 							}
 							command.Parameters.Clear();
 							command.Parameters.AddWithValue(GE.A(1295),DateTime.Now.Ticks);
@@ -286,7 +286,7 @@ namespace A
 		public Hashtable amr(ArrayList destinations)
 		{
 			Hashtable routedItems = new Hashtable();
-			CB.W route;
+			MessageQueue.W route;
 			string routes, backupRoutes;
 			int n;
 			string itemRoutes;
@@ -294,10 +294,10 @@ namespace A
 			ArrayList pending = new ArrayList();
 			Hashtable queuedDestinations = new Hashtable();
 			bool found;
-			CB.BB foundDestination;
+			MessageQueue.BB foundDestination;
 			int updated = 0;
 			if(queueSize > 0){
-				foreach(CB.BB destination in destinations){
+				foreach(MessageQueue.BB destination in destinations){
 					if(!idleDestinations.ContainsKey(destination.A)){
 						pending.Add(destination);
 					}
@@ -322,7 +322,7 @@ namespace A
 												finished = new ArrayList();
 												found = false;
 												foundDestination = null;
-												foreach(CB.BB destination in pending){
+												foreach(MessageQueue.BB destination in pending){
 													if(itemRoutes.Contains(GE.A(649) + destination.A + GE.A(649))){
 														if(!found){
 															found = true;
@@ -346,13 +346,13 @@ namespace A
 													pending.Remove(foundDestination);
 													pending.Add(foundDestination);
 												}
-												foreach(CB.BB destination in finished){
+												foreach(MessageQueue.BB destination in finished){
 													pending.Remove(destination);
 												}
 												continue;
 											}
 										}
-										foreach(CB.BB destination in pending){
+										foreach(MessageQueue.BB destination in pending){
 											if(itemRoutes.Contains(GE.A(649) + destination.A + GE.A(649))){
 												if(!queuedDestinations.ContainsKey(destination.A)){
 													queuedDestinations.Add(destination.A,null);
@@ -363,7 +363,7 @@ namespace A
 									// Whole queue read, remember destinations without queued items
 									if(!reader.Read()){
 										idleDestinations.Clear();
-										foreach(CB.BB destination in destinations){
+										foreach(MessageQueue.BB destination in destinations){
 											if(!queuedDestinations.ContainsKey(destination.A)){
 												idleDestinations.Add(destination.A,destination);
 											}
@@ -373,7 +373,7 @@ namespace A
 
 								command.CommandText = GE.A(30727);
 								foreach(string destinationName in routedItems.Keys){
-									foreach(CB.X item in (ArrayList)routedItems[destinationName]){
+									foreach(MessageQueue.X item in (ArrayList)routedItems[destinationName]){
 										item.cm = 101L;
 										item.P = GE.A(31509) + destinationName + GE.A(770);
 										item.J = destinationName;
@@ -381,7 +381,7 @@ namespace A
 											n = 0;
 											route = null;
 											while(route == null && n < item.ci.Count){
-												route = (CB.W)item.ci[n];
+												route = (MessageQueue.W)item.ci[n];
 												if(route.A == destinationName){
 													route.cf--;
 												}
@@ -398,7 +398,7 @@ namespace A
 											n = 0;
 											route = null;
 											while(route == null && n < item.cj.Count){
-												route = (CB.W)item.cj[n];
+												route = (MessageQueue.W)item.cj[n];
 												if(route.A == destinationName){
 													route.cf--;
 												}
@@ -416,14 +416,14 @@ namespace A
 											if(routes != ""){
 												routes = routes + GE.A(25073);
 											}
-											routes = string.Concat(new object[]{routes,GE.A(649),((CB.W)item.ci[n]).A,GE.A(30406),((CB.W)item.ci[n]).cf});
+											routes = string.Concat(new object[]{routes,GE.A(649),((MessageQueue.W)item.ci[n]).A,GE.A(30406),((MessageQueue.W)item.ci[n]).cf});
 										}
 										backupRoutes = "";
 										for(n=0;n<item.cj.Count;n++){
 											if(backupRoutes != ""){
 												backupRoutes = backupRoutes + GE.A(25073);
 											}
-											backupRoutes = string.Concat(new object[]{backupRoutes,GE.A(649),((CB.W)item.cj[n]).A,GE.A(30406),((CB.W)item.cj[n]).cf});
+											backupRoutes = string.Concat(new object[]{backupRoutes,GE.A(649),((MessageQueue.W)item.cj[n]).A,GE.A(30406),((MessageQueue.W)item.cj[n]).cf});
 										}
 										command.Parameters.Clear();
 										command.Parameters.AddWithValue(GE.A(1295),DateTime.Now.Ticks);
@@ -487,7 +487,7 @@ namespace A
 								}
 							}
 							command.CommandText = GE.A(31667);
-							foreach(CB.X item in items){
+							foreach(MessageQueue.X item in items){
 								if(reset){
 									item.cm = bl;
 								}
@@ -563,12 +563,12 @@ namespace A
 				using(SQLiteTransaction transaction = connection.BeginTransaction()){
 					using(SQLiteCommand command = connection.CreateCommand()){
 						command.CommandText = GE.A(32406);
-						foreach(CB.X item in items){
+						foreach(MessageQueue.X item in items){
 							command.Parameters.Clear();
 							command.Parameters.AddWithValue(GE.A(17703),item.co);
 							using(SQLiteDataReader reader = command.ExecuteReader()){
 								if(reader.Read()){
-									CB.AB pair = new CB.AB();
+									MessageQueue.AB pair = new MessageQueue.AB();
 									pair.A = ReadQueueItem(reader,true);
 									pair.B = item;
 									result.Add(pair);
@@ -585,9 +585,9 @@ namespace A
 			return result;
 		}
 
-		public CB.X A(string messageId,string account)
+		public MessageQueue.X A(string messageId,string account)
 		{
-			CB.X item = null;
+			MessageQueue.X item = null;
 			try{
 				EnableDatabaseUsage();
 				using(SQLiteCommand command = connection.CreateCommand()){
@@ -635,9 +635,9 @@ namespace A
 			return result;
 		}
 
-		public CB.X A(TimeSpan age)
+		public MessageQueue.X A(TimeSpan age)
 		{
-			CB.X item = null;
+			MessageQueue.X item = null;
 			try{
 				EnableDatabaseUsage();
 				using(SQLiteCommand command = connection.CreateCommand()){
@@ -754,9 +754,9 @@ namespace A
 
 		#region method ReadQueueItem
 
-		private CB.X ReadQueueItem(SQLiteDataReader reader,bool parseRoutes)
+		private MessageQueue.X ReadQueueItem(SQLiteDataReader reader,bool parseRoutes)
 		{
-			CB.X item = new CB.X();
+			MessageQueue.X item = new MessageQueue.X();
 			item.co = (long)reader[GE.A(7293)];
 			item.cg = (string)reader[GE.A(15620)];
 			item.B = (string)reader[GE.A(15643)];
@@ -790,11 +790,11 @@ namespace A
 			item.L = (string)reader[GE.A(16145)];
 			if(parseRoutes){
 				string[] parts;
-				CB.W route;
+				MessageQueue.W route;
 				foreach(string entry in item.H.Split(new char[]{','},StringSplitOptions.RemoveEmptyEntries)){
 					parts = entry.Split(new char[]{':'},StringSplitOptions.RemoveEmptyEntries);
 					if(parts.Length == 2){
-						route = new CB.W();
+						route = new MessageQueue.W();
 						route.A = MG.A(parts[0],new char[]{'*'});
 						try{
 							route.cf = long.Parse(parts[1]);
@@ -808,7 +808,7 @@ namespace A
 				foreach(string entry in item.I.Split(new char[]{','},StringSplitOptions.RemoveEmptyEntries)){
 					parts = entry.Split(new char[]{':'},StringSplitOptions.RemoveEmptyEntries);
 					if(parts.Length == 2){
-						route = new CB.W();
+						route = new MessageQueue.W();
 						route.A = MG.A(parts[0],new char[]{'*'});
 						try{
 							route.cf = long.Parse(parts[1]);
@@ -1079,7 +1079,7 @@ namespace A
 							hasNewParts = true;
 						}
 						for(int i=0;i<parts.Count;i++){
-							CB.Y part = (CB.Y)parts[i];
+							MessageQueue.Y part = (MessageQueue.Y)parts[i];
 							command.Parameters.AddWithValue(GE.A(1295),DateTime.Now.Ticks);
 							command.Parameters.AddWithValue(GE.A(13633),part.A);
 							command.Parameters.AddWithValue(GE.A(13658),part.B);
@@ -1139,9 +1139,9 @@ namespace A
 			return parts;
 		}
 
-		private CB.Y ReadPart(SQLiteDataReader reader)
+		private MessageQueue.Y ReadPart(SQLiteDataReader reader)
 		{
-			CB.Y part = new CB.Y();
+			MessageQueue.Y part = new MessageQueue.Y();
 			part.di = (long)reader[GE.A(7293)];
 			part.A = (string)reader[GE.A(15620)];
 			part.B = (string)reader[GE.A(15643)];
@@ -1196,7 +1196,7 @@ namespace A
 				EnableDatabaseUsage();
 				using(SQLiteTransaction transaction = connection.BeginTransaction()){
 					using(SQLiteCommand command = connection.CreateCommand()){
-						foreach(CB.Y part in parts){
+						foreach(MessageQueue.Y part in parts){
 							command.CommandText = GE.A(35728);
 							command.Parameters.Clear();
 							command.Parameters.AddWithValue(GE.A(13857),part.E);
@@ -1245,7 +1245,7 @@ namespace A
 			return completed;
 		}
 
-		private bool CombineParts(CB.Y part,SQLiteDataReader reader)
+		private bool CombineParts(MessageQueue.Y part,SQLiteDataReader reader)
 		{
 			bool combined = false;
 			bool allPartsFound = false;
@@ -1261,7 +1261,7 @@ namespace A
 				bool found;
 				for(int number=1;number<allParts.Count + 1;number++){
 					found = false;
-					foreach(CB.Y storedPart in allParts){
+					foreach(MessageQueue.Y storedPart in allParts){
 						if(storedPart.db == number){
 							found = true;
 							text = text + storedPart.C;
@@ -1352,7 +1352,7 @@ namespace A
 					using(SQLiteCommand command = connection.CreateCommand()){
 						command.CommandText = GE.A(37248);
 						for(int i=0;i<items.Count;i++){
-							CB.X item = (CB.X)items[i];
+							MessageQueue.X item = (MessageQueue.X)items[i];
 							SetAccountHasRetryItems(item.M,true);
 							command.Parameters.Clear();
 							command.Parameters.AddWithValue(GE.A(1295),DateTime.Now.Ticks);
@@ -1433,7 +1433,7 @@ namespace A
 					using(SQLiteCommand command = connection.CreateCommand()){
 						command.CommandText = GE.A(38225);
 						for(int i=0;i<items.Count;i++){
-							CB.X item = (CB.X)items[i];
+							MessageQueue.X item = (MessageQueue.X)items[i];
 							command.Parameters.AddWithValue(GE.A(1295),DateTime.Now.Ticks.ToString());
 							command.Parameters.AddWithValue(GE.A(13857),item.O);
 							command.Parameters.AddWithValue(GE.A(13928),item.cm);
@@ -1458,9 +1458,9 @@ namespace A
 			}
 		}
 
-		private CB.X ReadRetryItem(SQLiteDataReader reader)
+		private MessageQueue.X ReadRetryItem(SQLiteDataReader reader)
 		{
-			CB.X item = new CB.X();
+			MessageQueue.X item = new MessageQueue.X();
 			item.A = true;
 			item.co = (long)reader[GE.A(7293)];
 			item.M = (string)reader[GE.A(15706)];
@@ -1534,7 +1534,7 @@ namespace A
 					using(SQLiteCommand command = connection.CreateCommand()){
 						command.CommandText = GE.A(38748);
 						for(int i=0;i<items.Count;i++){
-							CB.Z item = (CB.Z)items[i];
+							MessageQueue.Z item = (MessageQueue.Z)items[i];
 							command.Parameters.Clear();
 							command.Parameters.AddWithValue(GE.A(1295),DateTime.Now.Ticks);
 							command.Parameters.AddWithValue(GE.A(39112),DateTime.Now.Add(new TimeSpan(0,0,30)).Ticks);
@@ -1560,7 +1560,7 @@ namespace A
 					using(SQLiteCommand command = connection.CreateCommand()){
 						command.CommandText = GE.A(39184);
 						for(int i=0;i<items.Count;i++){
-							CB.Z item = (CB.Z)items[i];
+							MessageQueue.Z item = (MessageQueue.Z)items[i];
 							command.Parameters.Clear();
 							command.Parameters.AddWithValue(GE.A(17703),item.A);
 							command.Parameters.AddWithValue(GE.A(39112),item.B);
@@ -1588,7 +1588,7 @@ namespace A
 						command.Parameters.AddWithValue(GE.A(39112),DateTime.Now.Ticks);
 						using(SQLiteDataReader reader = command.ExecuteReader()){
 							while(reader.Read()){
-								CB.Z item = new CB.Z();
+								MessageQueue.Z item = new MessageQueue.Z();
 								item.A = (long)reader[GE.A(7293)];
 								item.dj = (string)reader[GE.A(15729)];
 								item.dk = (string)reader[GE.A(15811)];
@@ -2025,7 +2025,7 @@ namespace A
 			{
 			}
 
-			public X(CB.X item)
+			public X(MessageQueue.X item)
 			{
 				this.A = item.A;
 				cg = item.cg;
@@ -2111,7 +2111,7 @@ namespace A
 			{
 			}
 
-			public Y(CB.Y part)
+			public Y(MessageQueue.Y part)
 			{
 				this.A = part.A;
 				this.B = part.B;
@@ -2165,8 +2165,8 @@ namespace A
 
 		public class AB
 		{
-			public CB.X A;
-			public CB.X B;
+			public MessageQueue.X A;
+			public MessageQueue.X B;
 
 			public AB()
 			{

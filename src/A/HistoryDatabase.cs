@@ -7,7 +7,7 @@ using System.Windows.Forms;
 
 namespace A
 {
-	public class V
+	public class HistoryDatabase
 	{
 		/// <summary>
 		/// Special page codes for the pagers. -4 reverses the row order, -5 refreshes only when the
@@ -27,7 +27,7 @@ namespace A
 		/// <summary>
 		/// With createDatabase false, only the connection string is built and no file is touched.
 		/// </summary>
-		public V(string databaseFile, OC log, bool createDatabase)
+		public HistoryDatabase(string databaseFile, OC log, bool createDatabase)
 		{
 			string journalFile = databaseFile + GE.A(25081);
 			if (createDatabase)
@@ -197,9 +197,9 @@ namespace A
 			/// Copies the fields one by one. A copy can then be changed without touching the state
 			/// the pager updates by ref.
 			/// </summary>
-			public V.Q A()
+			public HistoryDatabase.Q A()
 			{
-				V.Q copy = new V.Q();
+				HistoryDatabase.Q copy = new HistoryDatabase.Q();
 				copy.bf = bf;
 				copy.B = B;
 				copy.C = C;
@@ -218,7 +218,7 @@ namespace A
 		/// returns null, which tells the caller its current page is still valid. paging is updated
 		/// in place: G, D, F, E, bf, B, C and bg may all change.
 		/// </summary>
-		public System.Collections.ArrayList A(long page, string firstFilter, string secondFilter, string statusFilter, ref V.Q paging)
+		public System.Collections.ArrayList A(long page, string firstFilter, string secondFilter, string statusFilter, ref HistoryDatabase.Q paging)
 		{
 			System.Collections.ArrayList arrayList = null;
 			string condition = "";
@@ -417,7 +417,7 @@ namespace A
 											paging.B = long.MinValue;
 											while (listReader.Read())
 											{
-												CB.X message = this.ReadMessageEntry(listReader);
+												MessageQueue.X message = this.ReadMessageEntry(listReader);
 												if (message.cp > paging.C)
 												{
 													paging.C = message.cp;
@@ -543,9 +543,9 @@ namespace A
 			{
 			}
 
-			public CB.X A;
+			public MessageQueue.X A;
 
-			public CB.X B;
+			public MessageQueue.X B;
 		}
 
 		/// <summary>
@@ -553,7 +553,7 @@ namespace A
 		/// null-on-unchanged rule. Its version key is the one the traffic writers C(entries) and
 		/// D() update. The parameter order differs from A: statusFilter comes last.
 		/// </summary>
-		public System.Collections.ArrayList B(long page, string firstFilter, string secondFilter, ref V.Q paging, string statusFilter)
+		public System.Collections.ArrayList B(long page, string firstFilter, string secondFilter, ref HistoryDatabase.Q paging, string statusFilter)
 		{
 			System.Collections.ArrayList arrayList = null;
 			string condition = "";
@@ -714,7 +714,7 @@ namespace A
 											paging.B = long.MinValue;
 											while (listReader.Read())
 											{
-												CB.Y entry = this.ReadTrafficEntry(listReader);
+												MessageQueue.Y entry = this.ReadTrafficEntry(listReader);
 												if (entry.di > paging.B)
 												{
 													paging.B = entry.di;
@@ -791,7 +791,7 @@ namespace A
 		/// key that D(events) and amf update. typeFilter is always bound, even when empty, and is
 		/// only referenced when non-empty.
 		/// </summary>
-		public System.Collections.ArrayList C(long page, string firstFilter, string secondFilter, string typeFilter, ref V.Q paging)
+		public System.Collections.ArrayList C(long page, string firstFilter, string secondFilter, string typeFilter, ref HistoryDatabase.Q paging)
 		{
 			string condition = "";
 			long offset = 0L;
@@ -968,7 +968,7 @@ namespace A
 											paging.B = long.MinValue;
 											while (listReader.Read())
 											{
-												V.U entry = this.ReadEventEntry(listReader);
+												HistoryDatabase.U entry = this.ReadEventEntry(listReader);
 												if (entry.A > paging.B)
 												{
 													paging.B = entry.A;
@@ -1045,7 +1045,7 @@ namespace A
 		/// a total row. grouping picks the column to group on. T.B has no case of its own and uses
 		/// the default column.
 		/// </summary>
-		public System.Collections.ArrayList A(string firstFilter, string secondFilter, V.T grouping)
+		public System.Collections.ArrayList A(string firstFilter, string secondFilter, HistoryDatabase.T grouping)
 		{
 			System.Collections.ArrayList arrayList = null;
 
@@ -1064,19 +1064,19 @@ namespace A
 				{
 					switch (grouping)
 					{
-						case V.T.A:
+						case HistoryDatabase.T.A:
 							groupColumn = GE.A(10706);
 							break;
-						case V.T.C:
+						case HistoryDatabase.T.C:
 							groupColumn = GE.A(10711);
 							break;
-						case V.T.D:
+						case HistoryDatabase.T.D:
 							groupColumn = GE.A(10720);
 							break;
-						case V.T.E:
+						case HistoryDatabase.T.E:
 							groupColumn = GE.A(10733);
 							break;
-						case V.T.F:
+						case HistoryDatabase.T.F:
 							groupColumn = GE.A(10738);
 							break;
 						default:
@@ -1145,24 +1145,24 @@ namespace A
 										System.DateTime date;
 										switch (grouping)
 										{
-											case V.T.B:
+											case HistoryDatabase.T.B:
 												date = new System.DateTime(TF.A(label.Substring(0, 4)), TF.A(label.Substring(4, 2)), 1);
 												label = date.ToString(GE.A(12238), cultureInfo);
 												break;
-											case V.T.C:
+											case HistoryDatabase.T.C:
 												label = string.Format(GE.A(12257), label.Substring(0, 4), label.Substring(4, 2));
 												break;
-											case V.T.D:
+											case HistoryDatabase.T.D:
 												date = new System.DateTime(TF.A(label.Substring(0, 4)), TF.A(label.Substring(4, 2)), TF.A(label.Substring(6, 2)));
 												label = date.ToString(ZN.A(dateTimeFormatInfo), cultureInfo);
 												break;
-											case V.T.E:
+											case HistoryDatabase.T.E:
 												// The week is set to start on Sunday before the
 												// numeric key is used as an index into XN.A's array.
 												dateTimeFormatInfo.FirstDayOfWeek = System.DayOfWeek.Sunday;
 												label = XN.A(dateTimeFormatInfo)[TF.A(label)];
 												break;
-											case V.T.F:
+											case HistoryDatabase.T.F:
 												// Only the hour taken from the label matters. The
 												// fixed date just gives DateTime something to
 												// format. Example: "14" gives the start 14:00 and an
@@ -1180,7 +1180,7 @@ namespace A
 										listViewItem.SubItems.Add(reader[3].ToString());
 										// Weekday and hour groups are inserted at the front, which
 										// reverses the order the query returned them in.
-										if (grouping == V.T.E || grouping == V.T.F)
+										if (grouping == HistoryDatabase.T.E || grouping == HistoryDatabase.T.F)
 										{
 											arrayList.Insert(0, listViewItem);
 										}
@@ -1269,7 +1269,7 @@ namespace A
 							int index = 0;
 							while (index < messages.Count)
 							{
-								CB.X message = (CB.X)messages[index];
+								MessageQueue.X message = (MessageQueue.X)messages[index];
 								command.CommandText = GE.A(12320);
 								command.Parameters.AddWithValue(GE.A(1295), System.DateTime.Now.Ticks.ToString());
 								command.Parameters.AddWithValue(GE.A(13646), message.cg);
@@ -1383,7 +1383,7 @@ namespace A
 						int index = 0;
 						while (index < records.Count)
 						{
-							V.R record = (V.R)records[index];
+							HistoryDatabase.R record = (HistoryDatabase.R)records[index];
 							command.Parameters.AddWithValue(GE.A(1295), System.DateTime.Now.Ticks.ToString());
 							command.Parameters.AddWithValue(GE.A(13870), record.A);
 							command.Parameters.AddWithValue(GE.A(13941), record.bh);
@@ -1458,7 +1458,7 @@ namespace A
 						command.CommandText = GE.A(15479);
 						foreach (object item in messages)
 						{
-							CB.X message = (CB.X)item;
+							MessageQueue.X message = (MessageQueue.X)item;
 							command.Parameters.Clear();
 							command.Parameters.AddWithValue(GE.A(13870), message.O);
 							System.Data.SQLite.SQLiteDataReader reader = command.ExecuteReader();
@@ -1466,14 +1466,14 @@ namespace A
 							{
 								if (reader.Read())
 								{
-									V.S pair = new V.S();
+									HistoryDatabase.S pair = new HistoryDatabase.S();
 									pair.A = this.ReadMessageEntry(reader);
 									pair.B = message;
 									arrayList.Add(pair);
 								}
 								else
 								{
-									V.S pair = new V.S();
+									HistoryDatabase.S pair = new HistoryDatabase.S();
 									pair.A = null;
 									pair.B = message;
 									arrayList.Add(pair);
@@ -1519,11 +1519,11 @@ namespace A
 		/// Every column other than the one checked for NULL is unboxed directly, so a NULL in any
 		/// of them throws InvalidCastException.
 		/// </summary>
-		private CB.X ReadMessageEntry(System.Data.SQLite.SQLiteDataReader reader)
+		private MessageQueue.X ReadMessageEntry(System.Data.SQLite.SQLiteDataReader reader)
 		{
-			CB.X message = null;
+			MessageQueue.X message = null;
 
-			message = new CB.X();
+			message = new MessageQueue.X();
 			message.co = (long)reader[GE.A(7306)];
 			message.cg = (string)reader[GE.A(15633)];
 			message.B = (string)reader[GE.A(15656)];
@@ -1594,7 +1594,7 @@ namespace A
 							int index = 0;
 							while (index < entries.Count)
 							{
-								CB.Y entry = (CB.Y)entries[index];
+								MessageQueue.Y entry = (MessageQueue.Y)entries[index];
 								command.CommandText = GE.A(16231);
 								command.Parameters.AddWithValue(GE.A(1295), System.DateTime.Now.Ticks.ToString());
 								command.Parameters.AddWithValue(GE.A(13646), entry.A);
@@ -1693,7 +1693,7 @@ namespace A
 					{
 						while (reader.Read())
 						{
-							CB.Y item = this.ReadTrafficEntry(reader);
+							MessageQueue.Y item = this.ReadTrafficEntry(reader);
 							arrayList.Add(item);
 						}
 					}
@@ -1723,10 +1723,10 @@ namespace A
 			return arrayList;
 		}
 
-		private CB.Y ReadTrafficEntry(System.Data.SQLite.SQLiteDataReader reader)
+		private MessageQueue.Y ReadTrafficEntry(System.Data.SQLite.SQLiteDataReader reader)
 		{
-			CB.Y entry = null;
-			entry = new CB.Y();
+			MessageQueue.Y entry = null;
+			entry = new MessageQueue.Y();
 			entry.di = (long)reader[GE.A(7306)];
 			entry.A = (string)reader[GE.A(15633)];
 			entry.B = (string)reader[GE.A(15656)];
@@ -1952,11 +1952,11 @@ namespace A
 			return arrayList;
 		}
 
-		private V.U ReadEventEntry(System.Data.SQLite.SQLiteDataReader reader)
+		private HistoryDatabase.U ReadEventEntry(System.Data.SQLite.SQLiteDataReader reader)
 		{
-			V.U entry = null;
+			HistoryDatabase.U entry = null;
 
-			entry = new V.U();
+			entry = new HistoryDatabase.U();
 			entry.A = (long)reader[GE.A(7306)];
 			entry.bj = (System.DateTime)reader[GE.A(19015)];
 			// The type column is stored as an integer and exposed as its decimal string.
