@@ -53,7 +53,7 @@ namespace A
 		/// <summary>
 		/// Enqueues new messages into queue.
 		/// </summary>
-		public void A(ArrayList items)
+		public void Enqueue(ArrayList items)
 		{
 			int count = 0;
 			try{
@@ -133,7 +133,7 @@ namespace A
 
 		#region method InsertRetry
 
-		public void B(ArrayList items)
+		public void InsertRetry(ArrayList items)
 		{
 			hasQueueItems = true;
 			try{
@@ -194,7 +194,7 @@ namespace A
 		/// <summary>
 		/// Updates queue items.
 		/// </summary>
-		public void C(ArrayList items)
+		public void Update(ArrayList items)
 		{
 			long count = 0;
 			try{
@@ -283,7 +283,7 @@ namespace A
 		/// <summary>
 		/// Assigns queued items to the specified destinations. Returns items per destination name.
 		/// </summary>
-		public Hashtable amr(ArrayList destinations)
+		public Hashtable RouteToDestinations(ArrayList destinations)
 		{
 			Hashtable routedItems = new Hashtable();
 			MessageQueue.W route;
@@ -466,12 +466,12 @@ namespace A
 
 		#region method ProcessAll
 
-		public long A(JC handler)
+		public long ProcessAll(JC handler)
 		{
-			return this.A(handler,false);
+			return this.ProcessAll(handler,false);
 		}
 
-		public long A(JC handler,bool reset)
+		public long ProcessAll(JC handler,bool reset)
 		{
 			long count = 0;
 			ArrayList items = new ArrayList();
@@ -521,7 +521,7 @@ namespace A
 		/// <summary>
 		/// Fetches queued items of the specified account.
 		/// </summary>
-		public ArrayList A(string account,long count)
+		public ArrayList FetchAccountItems(string account,long count)
 		{
 			ArrayList items = new ArrayList();
 			if(AccountHasItems(account)){
@@ -661,7 +661,7 @@ namespace A
 
 		#region method FetchUnroutable
 
-		public ArrayList A(string[] destinations,TimeSpan age)
+		public ArrayList FetchUnroutable(string[] destinations,TimeSpan age)
 		{
 			long id;
 			string resetSql, deleteSql;
@@ -965,7 +965,7 @@ namespace A
 		/// <summary>
 		/// Deletes all queue items.
 		/// </summary>
-		public long ane()
+		public long Clear()
 		{
 			long affectedRows = 0;
 			try{
@@ -996,7 +996,7 @@ namespace A
 		/// <summary>
 		/// Deletes expired messages.
 		/// </summary>
-		public long amx(TimeSpan age)
+		public long DeleteExpiredMessages(TimeSpan age)
 		{
 			long count = 0;
 			try{

@@ -98,13 +98,13 @@ namespace A
 
 			if(incomplete.Count > 0)
 			{
-				database.A(incomplete);
+				database.Enqueue(incomplete);
 				eventLog.A(incomplete,GD.BD.B);
 			}
 
 			if(updated.Count > 0)
 			{
-				database.B(updated);
+				database.InsertRetry(updated);
 			}
 
 			if(active.Count > 0)
@@ -266,7 +266,7 @@ namespace A
 
 			if(updated.Count > 0)
 			{
-				database.C(updated);
+				database.Update(updated);
 			}
 		}
 
@@ -587,12 +587,12 @@ namespace A
 
 			if(rescheduled.Count > 0)
 			{				
-				database.C(rescheduled);			
+				database.Update(rescheduled);			
 			}
 
 			if(userUpdates.Count > 0)
 			{			
-				database.B(userUpdates);
+				database.InsertRetry(userUpdates);
 			}
 
 			if(active.Count > 0)
@@ -718,7 +718,7 @@ namespace A
 			
 			if(notified.Count > 0)
 			{
-				database.C(notified);
+				database.Update(notified);
 			}
 			if(active.Count > 0)
 			{
@@ -726,7 +726,7 @@ namespace A
 			}
 			if(userUpdates.Count > 0)
 			{
-				database.B(userUpdates);
+				database.InsertRetry(userUpdates);
 			}
 			if(finishedIds.Count > 0)
 			{	
@@ -809,7 +809,7 @@ namespace A
 			
 				if(notified.Count > 0)
 				{
-					database.C(notified);
+					database.Update(notified);
 				}	
 				if(active.Count > 0)
 				{
@@ -817,7 +817,7 @@ namespace A
 				}
 				if(userUpdates.Count > 0)
 				{
-					database.B(userUpdates);
+					database.InsertRetry(userUpdates);
 				}
 				if(finishedIds.Count > 0)
 				{
@@ -1161,7 +1161,7 @@ namespace A
 			}
 
 			
-			messagesByUser = database.amr(requests);
+			messagesByUser = database.RouteToDestinations(requests);
 
 			string		user;
 				
@@ -1212,7 +1212,7 @@ namespace A
 				if(limit > 0)
 				{
 					// Get messages
-					messages = database.A(ga,limit);
+					messages = database.FetchAccountItems(ga,limit);
 					for(i=0;i<messages.Count;i++)
 					{
 						message = (MessageQueue.X)messages[i];
@@ -1571,7 +1571,7 @@ namespace A
 
 			accounts	= config.C();
 
-			expired = database.A(accounts,timeout);
+			expired = database.FetchUnroutable(accounts,timeout);
 
 			if(expired.Count > 0)
 			{
@@ -1603,7 +1603,7 @@ namespace A
 
 				eventLog.A(expired,GD.BD.C);
 
-				database.B(expired);
+				database.InsertRetry(expired);
 			
 				if(ids.Count > 0)
 				{
@@ -1696,7 +1696,7 @@ namespace A
 				eventLog.A(DateTime.Now.AddDays(config.fa.gv),path);
 			}
 
-			count = database.amx(age);
+			count = database.DeleteExpiredMessages(age);
 			if(count > 0)
 			{
 				text					= string.Format(GE.A(53225),count);
