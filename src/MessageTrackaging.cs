@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Threading;
+using A;
 
 public class MessageTrackaging
 {
@@ -65,44 +66,44 @@ public class MessageTrackaging
 
 	public void AddMessageInfo(DateTime dtSend, string messageType, string strMessage, string strDetails, string strSource, string strDestination, string strStatus)
 	{
-		bool flag = false;
-		ArrayList arrayList = null;
+		bool duplicate = false;
+		ArrayList outdated = null;
 		Monitor.Enter(lockObject);
 		try
 		{
-			int num = 0;
-			while (num < arrMessageInfo.Count)
+			int index = 0;
+			while (index < arrMessageInfo.Count)
 			{
-				CMessageInfo cMessageInfo = (CMessageInfo)arrMessageInfo[num];
+				CMessageInfo cMessageInfo = (CMessageInfo)arrMessageInfo[index];
 				if (messageType != COMM_SEND)
 				{
 					if (messageType != DESCRIPTION_SYNCHRONIZING)
 					{
 						if (cMessageInfo.message == strMessage && cMessageInfo.source == strSource && cMessageInfo.destination == strDestination)
 						{
-							flag = true;
+							duplicate = true;
 							if (dtSend.Subtract(cMessageInfo.sendDT) > new TimeSpan(1, 0, 0))
 							{
-								flag = false;
-								if (arrayList == null)
+								duplicate = false;
+								if (outdated == null)
 								{
-									arrayList = new ArrayList();
+									outdated = new ArrayList();
 								}
-								arrayList.Add(cMessageInfo);
+								outdated.Add(cMessageInfo);
 							}
 						}
 					}
 				}
-				num++;
+				index++;
 			}
-			if (arrayList != null)
+			if (outdated != null)
 			{
-				foreach (CMessageInfo cMessageInfo2 in arrayList)
+				foreach (CMessageInfo outdatedInfo in outdated)
 				{
-					arrMessageInfo.Remove(cMessageInfo2);
+					arrMessageInfo.Remove(outdatedInfo);
 				}
 			}
-			if (!flag)
+			if (!duplicate)
 			{
 				CMessageInfo cMessageInfo = new CMessageInfo();
 				cMessageInfo.messageType = messageType;
@@ -121,9 +122,9 @@ public class MessageTrackaging
 				{
 					arrMessageInfo.RemoveAt(0);
 				}
-				ArrayList arrayList2 = new ArrayList();
-				arrayList2.Add(cMessageInfo);
-				m_ss.AddInfo(arrayList2, SMSServerDBWorker.InfoType.MessageInfo);
+				ArrayList added = new ArrayList();
+				added.Add(cMessageInfo);
+				m_ss.AddInfo(added, SMSServerDBWorker.InfoType.MessageInfo);
 				if (cMessageInfo.status != StringTable.Get(63966))
 				{
 					m_cs.AddItem(cMessageInfo, MessageTracker.ItemType.MessageInfo);
