@@ -257,7 +257,7 @@ namespace A
 												// changed, so -5 is the cheap refresh poll.
 												// arrayList stays null on this path unless the
 												// version read threw.
-												if (page == -5)
+												if (page == E)
 												{
 													reload = false;
 												}
@@ -371,7 +371,7 @@ namespace A
 									// -5 (refresh) and -6 (constant F) keep the page number
 									// already in paging.E. Every other value, including -1 to -4,
 									// is taken as the page number and then clamped.
-									if (page != -5 && page != -6)
+									if (page != E && page != F)
 									{
 										paging.E = page;
 									}
@@ -407,7 +407,7 @@ namespace A
 											// On a refresh bf keeps its earlier low bound and can
 											// only move lower. On any other call it is reset and
 											// rebuilt from this page.
-											if (page != -5)
+											if (page != E)
 											{
 												paging.bf = long.MaxValue;
 											}
@@ -432,7 +432,7 @@ namespace A
 												}
 												// Page -4 (constant aq) reverses the order in which
 												// the query returns the rows.
-												if (page == -4)
+												if (page == aq)
 												{
 													arrayList.Insert(0, message);
 												}
@@ -585,7 +585,7 @@ namespace A
 										{
 											if ((string)reader[GE.A(8423)] == paging.bg)
 											{
-												if (page == -5)
+												if (page == E)
 												{
 													reload = false;
 												}
@@ -682,7 +682,7 @@ namespace A
 									{
 										paging.F++;
 									}
-									if (page != -5 && page != -6)
+									if (page != E && page != F)
 									{
 										paging.E = page;
 									}
@@ -707,7 +707,7 @@ namespace A
 									{
 										if (listReader.HasRows)
 										{
-											if (page != -5)
+											if (page != E)
 											{
 												paging.bf = long.MaxValue;
 											}
@@ -723,7 +723,7 @@ namespace A
 												{
 													paging.bf = entry.di;
 												}
-												if (page == -4)
+												if (page == aq)
 												{
 													arrayList.Insert(0, entry);
 												}
@@ -824,7 +824,7 @@ namespace A
 										{
 											if ((string)reader[GE.A(8423)] == paging.bg)
 											{
-												if (page == -5)
+												if (page == E)
 												{
 													reload = false;
 												}
@@ -936,7 +936,7 @@ namespace A
 											condition = condition + GE.A(10104);
 										}
 									}
-									if (page != -5 && page != -6)
+									if (page != E && page != F)
 									{
 										paging.E = page;
 									}
@@ -961,7 +961,7 @@ namespace A
 										arrayList = new System.Collections.ArrayList();
 										if (listReader.HasRows)
 										{
-											if (page != -5)
+											if (page != E)
 											{
 												paging.bf = long.MaxValue;
 											}
@@ -977,7 +977,7 @@ namespace A
 												{
 													paging.bf = entry.A;
 												}
-												if (page == -4)
+												if (page == aq)
 												{
 													arrayList.Insert(0, entry);
 												}
