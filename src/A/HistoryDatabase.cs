@@ -220,7 +220,7 @@ namespace A
 		/// </summary>
 		public System.Collections.ArrayList A(long page, string firstFilter, string secondFilter, string statusFilter, ref HistoryDatabase.Q paging)
 		{
-			System.Collections.ArrayList arrayList = null;
+			System.Collections.ArrayList result = null;
 			string condition = "";
 			long offset = 0L;
 			bool reload = true;
@@ -255,7 +255,7 @@ namespace A
 												// Only page -5 can skip the reload. Any other page
 												// value reloads even when the version has not
 												// changed, so -5 is the cheap refresh poll.
-												// arrayList stays null on this path unless the
+												// result stays null on this path unless the
 												// version read threw.
 												if (page == E)
 												{
@@ -281,17 +281,17 @@ namespace A
 								}
 								catch (System.Exception ex)
 								{
-									OC.NC nC = new OC.NC();
-									nC.A = System.DateTime.Now;
-									nC.jx = OC.C;
-									nC.B = ex.Message;
-									nC.C = ex.ToString();
-									arrayList = new System.Collections.ArrayList();
-									arrayList.Add(nC);
+									OC.NC error = new OC.NC();
+									error.A = System.DateTime.Now;
+									error.jx = OC.C;
+									error.B = ex.Message;
+									error.C = ex.ToString();
+									result = new System.Collections.ArrayList();
+									result.Add(error);
 								}
 								if (reload)
 								{
-									arrayList = new System.Collections.ArrayList();
+									result = new System.Collections.ArrayList();
 									// Three fixed status values map to fixed conditions. Any other
 									// non-empty value except GE.A(8499) is matched through the
 									// bound parameter, wrapped in the same delimiter on both
@@ -434,11 +434,11 @@ namespace A
 												// the query returns the rows.
 												if (page == aq)
 												{
-													arrayList.Insert(0, message);
+													result.Insert(0, message);
 												}
 												else
 												{
-													arrayList.Add(message);
+													result.Add(message);
 												}
 											}
 										}
@@ -479,13 +479,13 @@ namespace A
 				}
 				catch (System.Exception ex)
 				{
-					OC.NC nC = new OC.NC();
-					nC.A = System.DateTime.Now;
-					nC.jx = OC.C;
-					nC.B = ex.Message;
-					nC.C = ex.ToString();
-					arrayList = new System.Collections.ArrayList();
-					arrayList.Add(nC);
+					OC.NC error = new OC.NC();
+					error.A = System.DateTime.Now;
+					error.jx = OC.C;
+					error.B = ex.Message;
+					error.C = ex.ToString();
+					result = new System.Collections.ArrayList();
+					result.Add(error);
 				}
 				// Runs after the catch as well, so F is at least 1 even when the query failed.
 				if (paging.F < 1L)
@@ -493,7 +493,7 @@ namespace A
 					paging.F = 1L;
 				}
 			}
-			return arrayList;
+			return result;
 		}
 
 		/// <summary>
@@ -555,7 +555,7 @@ namespace A
 		/// </summary>
 		public System.Collections.ArrayList B(long page, string firstFilter, string secondFilter, ref HistoryDatabase.Q paging, string statusFilter)
 		{
-			System.Collections.ArrayList arrayList = null;
+			System.Collections.ArrayList result = null;
 			string condition = "";
 			long offset = 0L;
 			bool reload = true;
@@ -606,13 +606,13 @@ namespace A
 								}
 								catch (System.Exception ex)
 								{
-									OC.NC nC = new OC.NC();
-									nC.A = System.DateTime.Now;
-									nC.jx = OC.C;
-									nC.B = ex.Message;
-									nC.C = ex.ToString();
-									arrayList = new System.Collections.ArrayList();
-									arrayList.Add(nC);
+									OC.NC error = new OC.NC();
+									error.A = System.DateTime.Now;
+									error.jx = OC.C;
+									error.B = ex.Message;
+									error.C = ex.ToString();
+									result = new System.Collections.ArrayList();
+									result.Add(error);
 								}
 								if (reload)
 								{
@@ -701,7 +701,7 @@ namespace A
 									command.Parameters.AddWithValue(GE.A(8797), GE.A(8812) + statusFilter + GE.A(8812));
 									command.Parameters.AddWithValue(GE.A(9385), paging.G);
 									command.Parameters.AddWithValue(GE.A(9402), offset);
-									arrayList = new System.Collections.ArrayList();
+									result = new System.Collections.ArrayList();
 									System.Data.SQLite.SQLiteDataReader listReader = command.ExecuteReader();
 									try
 									{
@@ -725,11 +725,11 @@ namespace A
 												}
 												if (page == aq)
 												{
-													arrayList.Insert(0, entry);
+													result.Insert(0, entry);
 												}
 												else
 												{
-													arrayList.Add(entry);
+													result.Add(entry);
 												}
 											}
 										}
@@ -770,20 +770,20 @@ namespace A
 				}
 				catch (System.Exception ex)
 				{
-					OC.NC nC = new OC.NC();
-					nC.A = System.DateTime.Now;
-					nC.jx = OC.C;
-					nC.B = ex.Message;
-					nC.C = ex.ToString();
-					arrayList = new System.Collections.ArrayList();
-					arrayList.Add(nC);
+					OC.NC error = new OC.NC();
+					error.A = System.DateTime.Now;
+					error.jx = OC.C;
+					error.B = ex.Message;
+					error.C = ex.ToString();
+					result = new System.Collections.ArrayList();
+					result.Add(error);
 				}
 				if (paging.F < 1L)
 				{
 					paging.F = 1L;
 				}
 			}
-			return arrayList;
+			return result;
 		}
 
 		/// <summary>
@@ -797,7 +797,7 @@ namespace A
 			long offset = 0L;
 			bool reload = true;
 
-			System.Collections.ArrayList arrayList = null;
+			System.Collections.ArrayList result = null;
 
 			lock (this.syncRoot)
 			{
@@ -845,13 +845,13 @@ namespace A
 								}
 								catch (System.Exception ex)
 								{
-									OC.NC nC = new OC.NC();
-									nC.A = System.DateTime.Now;
-									nC.jx = OC.C;
-									nC.B = ex.Message;
-									nC.C = ex.ToString();
-									arrayList = new System.Collections.ArrayList();
-									arrayList.Add(nC);
+									OC.NC error = new OC.NC();
+									error.A = System.DateTime.Now;
+									error.jx = OC.C;
+									error.B = ex.Message;
+									error.C = ex.ToString();
+									result = new System.Collections.ArrayList();
+									result.Add(error);
 								}
 								if (reload)
 								{
@@ -958,7 +958,7 @@ namespace A
 									System.Data.SQLite.SQLiteDataReader listReader = command.ExecuteReader();
 									try
 									{
-										arrayList = new System.Collections.ArrayList();
+										result = new System.Collections.ArrayList();
 										if (listReader.HasRows)
 										{
 											if (page != E)
@@ -979,11 +979,11 @@ namespace A
 												}
 												if (page == aq)
 												{
-													arrayList.Insert(0, entry);
+													result.Insert(0, entry);
 												}
 												else
 												{
-													arrayList.Add(entry);
+													result.Add(entry);
 												}
 											}
 										}
@@ -1024,20 +1024,20 @@ namespace A
 				}
 				catch (System.Exception ex)
 				{
-					OC.NC nC = new OC.NC();
-					nC.A = System.DateTime.Now;
-					nC.jx = OC.C;
-					nC.B = ex.Message;
-					nC.C = ex.ToString();
-					arrayList = new System.Collections.ArrayList();
-					arrayList.Add(nC);
+					OC.NC error = new OC.NC();
+					error.A = System.DateTime.Now;
+					error.jx = OC.C;
+					error.B = ex.Message;
+					error.C = ex.ToString();
+					result = new System.Collections.ArrayList();
+					result.Add(error);
 				}
 				if (paging.F < 1L)
 				{
 					paging.F = 1L;
 				}
 			}
-			return arrayList;
+			return result;
 		}
 
 		/// <summary>
@@ -1047,7 +1047,7 @@ namespace A
 		/// </summary>
 		public System.Collections.ArrayList A(string firstFilter, string secondFilter, HistoryDatabase.T grouping)
 		{
-			System.Collections.ArrayList arrayList = null;
+			System.Collections.ArrayList result = null;
 
 			System.Globalization.CultureInfo cultureInfo = BO.A(GE.A(10686));
 			System.Globalization.DateTimeFormatInfo dateTimeFormatInfo = AO.A();
@@ -1130,7 +1130,7 @@ namespace A
 							// the traffic pager. The plain secondFilter parameter above is bound
 							// as well.
 							command.Parameters.AddWithValue(GE.A(12205), GE.A(9730) + secondFilter + GE.A(9735));
-							arrayList = new System.Collections.ArrayList();
+							result = new System.Collections.ArrayList();
 							System.Data.SQLite.SQLiteDataReader reader = command.ExecuteReader();
 							try
 							{
@@ -1182,11 +1182,11 @@ namespace A
 										// reverses the order the query returned them in.
 										if (grouping == HistoryDatabase.T.E || grouping == HistoryDatabase.T.F)
 										{
-											arrayList.Insert(0, listViewItem);
+											result.Insert(0, listViewItem);
 										}
 										else
 										{
-											arrayList.Add(listViewItem);
+											result.Add(listViewItem);
 										}
 										// The totals assume all three count columns come back as
 										// 64-bit integers. Any other type makes the unboxing cast
@@ -1203,7 +1203,7 @@ namespace A
 								totalItem.SubItems.Add(receivedTotal.ToString());
 								totalItem.SubItems.Add(sentTotal.ToString());
 								totalItem.SubItems.Add(errorTotal.ToString());
-								arrayList.Add(totalItem);
+								result.Add(totalItem);
 							}
 							finally
 							{
@@ -1231,16 +1231,16 @@ namespace A
 				}
 				catch (System.Exception ex)
 				{
-					OC.NC nC = new OC.NC();
-					nC.A = System.DateTime.Now;
-					nC.jx = OC.C;
-					nC.B = ex.Message;
-					nC.C = ex.ToString();
-					arrayList = new System.Collections.ArrayList();
-					arrayList.Add(nC);
+					OC.NC error = new OC.NC();
+					error.A = System.DateTime.Now;
+					error.jx = OC.C;
+					error.B = ex.Message;
+					error.C = ex.ToString();
+					result = new System.Collections.ArrayList();
+					result.Add(error);
 				}
 			}
-			return arrayList;
+			return result;
 		}
 
 		/// <summary>
@@ -1301,11 +1301,11 @@ namespace A
 								// of throwing, and the remaining messages are still written.
 								if (inserted == 0)
 								{
-									OC.NC nC = new OC.NC();
-									nC.jx = OC.C;
-									nC.F = GE.A(14158);
-									nC.B = GE.A(14193) + message.O + GE.A(14242);
-									errors.Add(nC);
+									OC.NC error = new OC.NC();
+									error.jx = OC.C;
+									error.F = GE.A(14158);
+									error.B = GE.A(14193) + message.O + GE.A(14242);
+									errors.Add(error);
 								}
 								changes += inserted;
 								index++;
@@ -1444,7 +1444,7 @@ namespace A
 		/// </summary>
 		public System.Collections.ArrayList ami(System.Collections.ArrayList messages)
 		{
-			System.Collections.ArrayList arrayList = new System.Collections.ArrayList();
+			System.Collections.ArrayList result = new System.Collections.ArrayList();
 			System.Data.SQLite.SQLiteConnection connection = new System.Data.SQLite.SQLiteConnection(this.connectionString);
 			try
 			{
@@ -1469,14 +1469,14 @@ namespace A
 									HistoryDatabase.S pair = new HistoryDatabase.S();
 									pair.A = this.ReadMessageEntry(reader);
 									pair.B = message;
-									arrayList.Add(pair);
+									result.Add(pair);
 								}
 								else
 								{
 									HistoryDatabase.S pair = new HistoryDatabase.S();
 									pair.A = null;
 									pair.B = message;
-									arrayList.Add(pair);
+									result.Add(pair);
 								}
 							}
 							finally
@@ -1512,7 +1512,7 @@ namespace A
 					connection.Dispose();
 				}
 			}
-			return arrayList;
+			return result;
 		}
 
 		/// <summary>
@@ -1667,7 +1667,7 @@ namespace A
 		/// </summary>
 		public System.Collections.ArrayList A(long id, string firstFilter, string secondFilter)
 		{
-			System.Collections.ArrayList arrayList = new System.Collections.ArrayList();
+			System.Collections.ArrayList result = new System.Collections.ArrayList();
 			System.Data.SQLite.SQLiteConnection connection = new System.Data.SQLite.SQLiteConnection(this.connectionString);
 			try
 			{
@@ -1694,7 +1694,7 @@ namespace A
 						while (reader.Read())
 						{
 							MessageQueue.Y item = this.ReadTrafficEntry(reader);
-							arrayList.Add(item);
+							result.Add(item);
 						}
 					}
 					finally
@@ -1720,7 +1720,7 @@ namespace A
 					connection.Dispose();
 				}
 			}
-			return arrayList;
+			return result;
 		}
 
 		private MessageQueue.Y ReadTrafficEntry(System.Data.SQLite.SQLiteDataReader reader)
@@ -1780,16 +1780,16 @@ namespace A
 									command.CommandText = GE.A(18075);
 									foreach (object item in events)
 									{
-										OC.NC nC = (OC.NC)item;
+										OC.NC error = (OC.NC)item;
 										command.Parameters.Clear();
 										command.Parameters.AddWithValue(GE.A(1295), System.DateTime.Now.Ticks.ToString());
-										command.Parameters.AddWithValue(GE.A(18535), nC.A);
-										command.Parameters.AddWithValue(GE.A(10274), nC.jx);
-										command.Parameters.AddWithValue(GE.A(18566), nC.B);
-										command.Parameters.AddWithValue(GE.A(18593), nC.C);
-										command.Parameters.AddWithValue(GE.A(9139), nC.D);
-										command.Parameters.AddWithValue(GE.A(8966), nC.E);
-										command.Parameters.AddWithValue(GE.A(18616), nC.F);
+										command.Parameters.AddWithValue(GE.A(18535), error.A);
+										command.Parameters.AddWithValue(GE.A(10274), error.jx);
+										command.Parameters.AddWithValue(GE.A(18566), error.B);
+										command.Parameters.AddWithValue(GE.A(18593), error.C);
+										command.Parameters.AddWithValue(GE.A(9139), error.D);
+										command.Parameters.AddWithValue(GE.A(8966), error.E);
+										command.Parameters.AddWithValue(GE.A(18616), error.F);
 										changes += command.ExecuteNonQuery();
 									}
 								}
@@ -1892,7 +1892,7 @@ namespace A
 		/// </summary>
 		public System.Collections.ArrayList A(long id, string firstFilter, string secondFilter, string typeFilter)
 		{
-			System.Collections.ArrayList arrayList = new System.Collections.ArrayList();
+			System.Collections.ArrayList result = new System.Collections.ArrayList();
 			System.Data.SQLite.SQLiteConnection connection = new System.Data.SQLite.SQLiteConnection(this.connectionString);
 			try
 			{
@@ -1923,7 +1923,7 @@ namespace A
 					{
 						while (reader.Read())
 						{
-							arrayList.Add(this.ReadEventEntry(reader));
+							result.Add(this.ReadEventEntry(reader));
 						}
 					}
 					finally
@@ -1949,7 +1949,7 @@ namespace A
 					connection.Dispose();
 				}
 			}
-			return arrayList;
+			return result;
 		}
 
 		private HistoryDatabase.U ReadEventEntry(System.Data.SQLite.SQLiteDataReader reader)
